@@ -1,0 +1,9 @@
+using System;
+
+namespace DapperV2
+{
+    /// <summary>
+    /// Returns a factory that produces DbContext instances.
+    /// </summary>
+    internal delegate Func<DbContext> GetDbContext();
+}

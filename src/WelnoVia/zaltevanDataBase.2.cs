@@ -1,0 +1,29 @@
+using System;
+
+namespace WelnoVia
+{
+    /// <summary>
+    /// Indexes into a parameter description: type, name, value and direction.
+    /// </summary>
+    public struct zaltevanDatabaseParamType
+    {
+        public const Int32 C_PARAMTIPO = ((Int32)0);
+        public const Int32 C_PARAMNOMBRE = ((Int32)1);
+        public const Int32 C_PARAMVALOR = ((Int32)2);
+        public const Int32 C_PARAMDIRECCION = ((Int32)3);
+    }
+
+    // Niveles de trace
+    public struct zaltevanTracerLevel
+    {
+        /// <summary>
+        /// Trace levels ordered by severity from 0 to 5. NONE, the highest, turns tracing off.
+        /// </summary>
+        public const Int32 Debug = 0;
+        public const Int32 Trace = 1;
+        public const Int32 Info = 2;
+        public const Int32 Warning = 3;
+        public const Int32 Error = 4;
+        public const Int32 NONE = 5;
+    }
+}

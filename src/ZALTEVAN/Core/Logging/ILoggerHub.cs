@@ -1,0 +1,20 @@
+using Evolution.Core.Logging;
+
+namespace ZALTEVAN.Core.Logging
+{
+    public interface IContextLoggerBuilder
+    {
+        /// <summary>
+        /// Only category is required; id, correlation and tab all have defaults.
+        /// </summary>
+        IContextLogger CreateContext(string category, int id = 0, string correlation = "", bool tab = false);
+    }
+
+    public interface ILoggerHub : IContextLogger, ILogger, IContextLoggerBuilder
+    {
+        /// <summary>
+        /// Returns ILoggerHub, so AndThen calls can be chained.
+        /// </summary>
+        ILoggerHub AndThen(IContextLogger logger);
+    }
+}
