@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.Xml.Linq;
 
-using ZALTEVAN.Esquemas.Icc.EtiquetasFinal;
 
 namespace WelnoVia
 {

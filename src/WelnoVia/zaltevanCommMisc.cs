@@ -3,15 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using WelnoVia.OutboundLib;
-using WelnoVia.Utils;
 using WelnoVia.Enumerator;
 using System.Collections.Specialized;
 using ZALTEVAN.Evolution.Types.DTO;
 using System.Xml.Serialization;
 using System.IO;
-using ZALTEVAN.Evolution.Types.EntityClasses;
-using ZALTEVAN.Evolution.Types;
 using System.ServiceProcess;
 
 namespace WelnoVia

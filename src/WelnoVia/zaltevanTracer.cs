@@ -40,12 +40,12 @@ namespace WelnoVia
 
         public void Trace(string texto)
         {
-            Comun.zaltevanTracer.Trace(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
+            zaltevanTracer.Trace(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
         }
 
         public void Trace(string texto, params object[] args)
         {
-            Comun.zaltevanTracer.Trace(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
+            zaltevanTracer.Trace(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
         }
 
         public void Trace(Exception ex)
@@ -56,12 +56,12 @@ namespace WelnoVia
 
         public void Debug(string texto)
         {
-            Comun.zaltevanTracer.Debug(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
+            zaltevanTracer.Debug(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
         }
 
         public void Debug(string texto, params object[] args)
         {
-            Comun.zaltevanTracer.Debug(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
+            zaltevanTracer.Debug(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
         }
 
         public void Debug(Exception ex)
@@ -72,12 +72,12 @@ namespace WelnoVia
 
         public void Error(string texto)
         {
-            Comun.zaltevanTracer.Error(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
+            zaltevanTracer.Error(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
         }
 
         public void Error(string texto, params object[] args)
         {
-            Comun.zaltevanTracer.Error(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
+            zaltevanTracer.Error(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
         }
 
         public void Error(Exception ex)
@@ -88,14 +88,14 @@ namespace WelnoVia
 
         public void Info(string texto)
         {
-            Comun.zaltevanTracer.Info(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
+            zaltevanTracer.Info(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
         }
 
         public void Info(string texto, params object[] args)
         {
             // Only Info treats null args as empty; the other params overloads throw on a null
             // array in string.Format.
-            Comun.zaltevanTracer.Info(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args ?? new object[0])), m_sCategory, m_dId);
+            zaltevanTracer.Info(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args ?? new object[0])), m_sCategory, m_dId);
         }
 
         public void Info(Exception ex)
@@ -106,12 +106,12 @@ namespace WelnoVia
 
         public void Warning(string texto)
         {
-            Comun.zaltevanTracer.Warning(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
+            zaltevanTracer.Warning(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, texto), m_sCategory, m_dId);
         }
 
         public void Warning(string texto, params object[] args)
         {
-            Comun.zaltevanTracer.Warning(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
+            zaltevanTracer.Warning(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, string.Format(texto, args)), m_sCategory, m_dId);
         }
 
         public void Warning(Exception ex)

@@ -5,7 +5,7 @@ namespace WelnoVia
     using System.Threading;
     using WelnoVia.Traces;
 
-    using ZALTEVAN.Core.Logging;
+    using global::ZALTEVAN.Core.Logging;
 
     /// <summary>Clase base de los tracers implementación del patrón Iterator</summary>
     public abstract class zaltevanTracerBase : ILogger, IDisposable

@@ -4,7 +4,7 @@ namespace WelnoVia
     using System.Collections;
     using System.Diagnostics;
 
-    using ZALTEVAN.Core.Logging;
+    using global::ZALTEVAN.Core.Logging;
 
     ///
     /// <summary>Coleccion de destino de trazas RAIZ</summary>

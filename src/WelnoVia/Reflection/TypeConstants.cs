@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Evolution.Core.Extensions;
 
 namespace WelnoVia.Reflection
 {

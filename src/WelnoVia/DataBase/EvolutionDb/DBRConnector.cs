@@ -6,7 +6,6 @@ using System.Linq;
 using System.Web;
 using WelnoVia;
 using WelnoVia.Net;
-using WelnoVia.Serialization;
 
 namespace WelnoVia.DataBase.EvolutionDb
 {

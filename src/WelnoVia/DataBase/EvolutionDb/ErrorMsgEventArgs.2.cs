@@ -7,7 +7,7 @@ namespace WelnoVia.DataBase.EvolutionDb
     /// <summary>
     /// Which properties are set depends on the constructor; the others stay null or 0.
     /// </summary>
-    public class ErrorMsgEventArgs : EventArgs
+    public partial class ErrorMsgEventArgs : EventArgs
     {
         /// <summary>Descripción del error</summary>
         public string Error { get; private set; }

@@ -5,12 +5,8 @@ namespace WelnoVia.DataBase.EvolutionDb
     /// <summary>
     /// Event data carrying an error text.
     /// </summary>
-    public class ErrorMsgEventArgs : EventArgs
+    public partial class ErrorMsgEventArgs : EventArgs
     {
-        public ErrorMsgEventArgs(string errorMsg)
-        {
-            ErrorMessage =  errorMsg;
-        }
-        public string ErrorMessage { get; set; }
+        public string ErrorMessage { get { return Error; } set { Error = value; } }
     }
 }

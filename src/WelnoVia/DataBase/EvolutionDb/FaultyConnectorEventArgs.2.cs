@@ -9,7 +9,7 @@ namespace WelnoVia.DataBase.EvolutionDb
     /// Each constructor fills only one of Message, LstProperty or NIdProperty; the others stay null
     /// or 0.
     /// </summary>
-    public class FaultyConnectorEventArgs : EventArgs
+    public partial class FaultyConnectorEventArgs : EventArgs
     {
         /// <summary>
         /// Identificador del conector

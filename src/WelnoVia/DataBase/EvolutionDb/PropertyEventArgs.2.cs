@@ -9,7 +9,7 @@ namespace WelnoVia.DataBase.EvolutionDb
     /// Carries either a single property (name, value and key, with an optional consumer) or a list
     /// of properties, never both.
     /// </summary>
-    public class PropertyEventArgs : EventArgs
+    public partial class PropertyEventArgs : EventArgs
     {
         /// <summary> Nombre de la propiedad </summary>
         /// <returns>Texto</returns>

@@ -5,7 +5,7 @@ namespace WelnoVia.DataBase.EvolutionDb
     /// <summary>
     /// Event data carrying a changed property as key/value strings.
     /// </summary>
-    public class PropertyEventArgs : EventArgs
+    public partial class PropertyEventArgs : EventArgs
     {
         public PropertyEventArgs(string sKey, string sValue)
         {
@@ -13,7 +13,6 @@ namespace WelnoVia.DataBase.EvolutionDb
             Value = sValue;
         }
 
-        public string Key { get; set; }
-        public string Value { get; set; }
+        public string Value { get { return PropValue; } set { PropValue = value; } }
     }
 }

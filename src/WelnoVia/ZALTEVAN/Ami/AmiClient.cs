@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using static WelnoVia.Tracer;
 
 namespace WelnoVia.ZALTEVAN.Ami
 {

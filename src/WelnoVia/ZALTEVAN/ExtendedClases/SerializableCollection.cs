@@ -4,7 +4,6 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.Collections.Specialized;
-	using zaltevan_traces;
 
 	[Serializable]
 	public class SerializableCollection

@@ -1,5 +1,3 @@
-using Evolution.Core.Logging;
-
 namespace ZALTEVAN.Core.Logging
 {
     public interface IContextLoggerBuilder
@@ -8,6 +6,10 @@ namespace ZALTEVAN.Core.Logging
         /// Only category is required; id, correlation and tab all have defaults.
         /// </summary>
         IContextLogger CreateContext(string category, int id = 0, string correlation = "", bool tab = false);
+    }
+
+    public interface IContextLogger : ILogger, IContextLoggerBuilder
+    {
     }
 
     public interface ILoggerHub : IContextLogger, ILogger, IContextLoggerBuilder

@@ -3,6 +3,22 @@ using System;
 
 namespace ZALTEVAN.Core.Logging.Extensions
 {
+    public interface IMaybeLogger : ILogger
+    {
+    }
+
+    public interface IObservableMaybeLogger : IMaybeLogger
+    {
+    }
+
+    public interface IMaybeContextLogger : IContextLogger
+    {
+    }
+
+    public interface ISafeContextLogger : IContextLogger
+    {
+    }
+
     /// <summary>
     /// Wraps loggers so they write only while a condition or level allows it.
     /// </summary>
