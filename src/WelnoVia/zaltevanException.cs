@@ -25,9 +25,9 @@ namespace WelnoVia
             Match m;
 
             // Right-to-left matching picks the last "   at Method(" frame of the inner stack
-            // trace, which is passed to the tracer as the origin. A null StackTrace (an exception
-            // that was never thrown) makes Regex.Match throw inside this constructor.
-            m = Regex.Match(innerException.StackTrace, @".*(\n   at )(?<value>.*?)(\()", RegexOptions.RightToLeft);
+            // trace, which is passed to the tracer as the origin. An exception that was never
+            // thrown has no stack trace, so nothing matches.
+            m = Regex.Match(innerException.StackTrace ?? "", @".*(\n   at )(?<value>.*?)(\()", RegexOptions.RightToLeft);
             if (m.Success)
             {
                 zaltevanTracer.Error(message + ":" + innerException.Message.Replace("WelnoVia.", ""), m.Groups["value"].Value);
@@ -42,7 +42,7 @@ namespace WelnoVia
         {
             Match m;
 
-            m = Regex.Match(innerException.StackTrace, @".*(\n   at )(?<value>.*?)(\()", RegexOptions.RightToLeft);
+            m = Regex.Match(innerException.StackTrace ?? "", @".*(\n   at )(?<value>.*?)(\()", RegexOptions.RightToLeft);
             if (m.Success)
             {
                 // This overload strips the namespace from the frame name rather than from the

@@ -152,7 +152,7 @@ namespace WelnoVia
                     // Signals as soon as the dispatcher exists. The finally block also signals if
                     // startup fails, so the constructor never hangs.
                     mre.Set();
-                    Dispatcher.Run();
+                    Dispatcher.PushFrame(new DispatcherFrame());
                 }
                 finally
                 {
@@ -197,7 +197,7 @@ namespace WelnoVia
                 if (m_disp != null)
                 {
                     // Shutdown runs after the final flush has been queued and completed.
-                    m_disp.InvokeShutdown();
+                    m_disp.BeginInvoke(DispatcherPriority.Normal, new Action(m_disp.InvokeShutdown));
                 }
 
                 if (_dispatcherThread != null)
@@ -274,14 +274,14 @@ namespace WelnoVia
                         if (ForceFlush)
                         {
                             var mre = new System.Threading.ManualResetEvent(false);
-                            m_disp.BeginInvoke(new Action(() => { try { SyncFlush(m_sLogFile, tmpBuffer); } finally { mre.Set(); } }));
+                            m_disp.BeginInvoke(DispatcherPriority.Normal, new Action(() => { try { SyncFlush(m_sLogFile, tmpBuffer); } finally { mre.Set(); } }));
                             // Waits without a timeout until the append has run on the dispatcher
                             // thread.
                             mre.WaitOne();
                         }
                         else
                         {
-                            m_disp.BeginInvoke(new Action(() => { SyncFlush(m_sLogFile, tmpBuffer); }), null);
+                            m_disp.BeginInvoke(DispatcherPriority.Normal, new Action(() => { SyncFlush(m_sLogFile, tmpBuffer); }));
                         }
                     }
                     finally

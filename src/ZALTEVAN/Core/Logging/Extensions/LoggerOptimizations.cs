@@ -67,7 +67,7 @@ namespace ZALTEVAN.Core.Logging.Extensions
 
         public static IContextLogger AsContextLogger(this ILogger logger)
         {
-            return new ContextLoggerAdapter(logger);
+            return logger as IContextLogger ?? new ContextLoggerAdapter(logger);
         }
     }
 

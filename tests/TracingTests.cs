@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using WelnoVia;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelnoVia.Tests
+{
+    public class TracingTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+
+        public void Dispose()
+        {
+            zaltevanTracer.removeAllTracers();
+        }
+
+        [Fact]
+        public void GlobalTracerWritesEachOutputAtItsLevelWithIndentation()
+        {
+            var console = new StringWriter();
+            Console.SetOut(console);
+            string log = Path.Combine(_dir, "global.log");
+            zaltevanTracer.addTracer(new zaltevanTracerToConsole { m_dLevel = zaltevanTracesLevel.Warning });
+            zaltevanTracer.addTracer(new zaltevanTracerToFile(log) { m_dLevel = zaltevanTracesLevel.Trace });
+
+            zaltevanTracer.Debug("debug line");
+            zaltevanTracer.Trace("trace line", "Cat", 42);
+            zaltevanTracer.indentAll();
+            zaltevanTracer.Info("info line");
+            zaltevanTracer.unindentAll();
+            zaltevanTracer.Warning("warning line");
+            zaltevanTracer.Error("error line");
+            zaltevanTracer.removeAllTracers();
+            zaltevanTracer.Error("after removal");
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+
+            string text = File.ReadAllText(log);
+            Assert.DoesNotContain("debug line", text);
+            Assert.Contains("Cat[00042]", text);
+            Assert.Contains("]> \tinfo line", text);
+            Assert.Contains(" 02 ?[000-1]", text);
+            Assert.Contains(" 01 ?[000-1]", text);
+            Assert.DoesNotContain("after removal", text);
+            string shown = console.ToString();
+            Assert.DoesNotContain("info line", shown);
+            Assert.Contains("warning line", shown);
+            Assert.Contains("error line", shown);
+            Assert.DoesNotContain("after removal", shown);
+        }
+
+        [Fact]
+        public void TwoAsyncFileTracersWriteTheirOwnFiles()
+        {
+            string first = Path.Combine(_dir, "a.log"), second = Path.Combine(_dir, "b.log");
+            var a = new zaltevanTracerToFile(first);
+            var b = new zaltevanTracerToFile(second);
+            a.Info("to a");
+            b.Info("to b");
+            a.Dispose();
+            b.Dispose();
+            Assert.Contains("to a", File.ReadAllText(first));
+            Assert.DoesNotContain("to a", File.ReadAllText(second));
+            Assert.Contains("to b", File.ReadAllText(second));
+        }
+
+        [Fact]
+        public void RotatingTracerRotatesAtItsLimitAndKeepsItsFileCount()
+        {
+            string log = Path.Combine(_dir, "r.log");
+            var tracer = new zaltevanTracerToRotateFiles(log, 300, 3) { m_bAsync = false, m_bufferSize = 0 };
+            for (int i = 0; i < 20; i++)
+                tracer.Info("line " + i);
+            tracer.Dispose();
+            Assert.Equal(new[] { "r.log", "r.log01.log", "r.log02.log" }, Directory.GetFiles(_dir).Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Contains("line 19", File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void EventLogTracerWritesOnlyErrorsByDefault()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + _dir);
+            zaltevanTracer.addTracer(new zaltevanTracerToEventLog("TracingTests"));
+            zaltevanTracer.Warning("warning not logged");
+            zaltevanTracer.Error("error logged");
+            zaltevanTracer.removeAllTracers();
+            string entries = string.Join("\n", Directory.GetFiles(_dir, "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+            Assert.Contains("error logged", entries);
+            Assert.DoesNotContain("warning not logged", entries);
+        }
+
+        [Fact]
+        public void ObjectsTraceUnderTheirTypeAndExceptionsAsErrors()
+        {
+            string log = Path.Combine(_dir, "objects.log");
+            zaltevanTracer.addTracer(new zaltevanTracerToFile(log) { m_bAsync = false });
+            string file = Path.Combine(_dir, "settings.xml");
+            File.WriteAllText(file, "<Config><Key>Value</Key></Config>");
+            var settings = new zaltevanXML(file);
+            var ex = new zaltevanException("wrapped", new InvalidOperationException("never thrown"));
+            zaltevanTracer.removeAllTracers();
+            string text = File.ReadAllText(log);
+            Assert.Contains(" 00 zaltevanXML.?[" + settings.m_id.ToString().PadLeft(5, '0') + "]", text);
+            Assert.Contains("<Key> = Value", text);
+            Assert.Contains(" 01 ?[000-1] [", text);
+            Assert.Contains("wrapped:never thrown", text);
+        }
+    }
+}
