@@ -18,7 +18,7 @@ namespace WelnoVia
 	/// </summary>
 	public static class StringExtensionMethods
 	{
-		private static string _paraBreak = "\r\n\r\n";
+		private static string _paraBreak = Environment.NewLine + Environment.NewLine;
 		private static string _link = "<a href=\"{0}\">{1}</a>";
 		private static string _linkNoFollow = "<a href=\"{0}\" rel=\"nofollow\">{1}</a>";
 		private static readonly string[] _linkSchemes = { "http:", "https:", "ftp:", "ftps:", "mailto:", "news:" };
@@ -191,10 +191,10 @@ namespace WelnoVia
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			
-			// All line-ending styles become Environment.NewLine so the "\r\n\r\n" paragraph split
-			// and the <br /> replacement both match. "\r\n" comes first in the pattern so a CRLF
-			// pair counts as one break. Example: "a\n\nb" becomes "a\r\n\r\nb", which gives two
-			// paragraphs.
+			// All line-ending styles become Environment.NewLine so the paragraph split on two
+			// of them and the <br /> replacement both match. "\r\n" comes first in the pattern so
+			// a CRLF pair counts as one break. Example: on Windows "a\n\nb" becomes "a\r\n\r\nb",
+			// which gives two paragraphs.
 			string text = Regex.Replace(s, "\\r\\n|\\n\\r|\\n|\\r", Environment.NewLine);
 			int length = 0;
 
