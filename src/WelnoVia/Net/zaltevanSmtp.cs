@@ -180,9 +180,10 @@ namespace WelnoVia.Net
      mail.Subject = m_sSubject;
 
      // The HTML body goes only into an AlternateView, not into Body as well, so it is not sent
-     // twice.
+     // twice. Body is left empty, not null, so Mono sends the view with its images in its own part.
      if (m_bIsBodyHtml)
      {
+      mail.Body = "";
       // No duplicar el contenido al enviar el mail
       AlternateView htmlView=null;
       LinkedResource img=null;
@@ -196,10 +197,10 @@ namespace WelnoVia.Net
         {
          img = new LinkedResource(szFile);
          // The MIME subtype is the file extension, for example "logo.png" gives "image/png". The
-         // Content-Id is the name after the last backslash, which the HTML references as
+         // Content-Id is the file name without its folder, which the HTML references as
          // cid:logo.png.
          img.ContentType=new System.Net.Mime.ContentType("image/" + szFile.Substring(szFile.LastIndexOf('.')+1));
-         img.ContentId = szFile.Substring(szFile.LastIndexOf('\\')+1);
+         img.ContentId = System.IO.Path.GetFileName(szFile);
          htmlView.LinkedResources.Add(img);
         }	
        }

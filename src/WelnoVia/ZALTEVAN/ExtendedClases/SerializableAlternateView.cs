@@ -35,10 +35,9 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             ContentStream.Position = 0;
             AlternateView alternateView = new AlternateView(ContentStream, ContentType.GetContentType())
                                           {
+                                              ContentId = ContentId ?? "",
                                               TransferEncoding = TransferEncoding
                                           };
-            if (ContentId != null)
-                alternateView.ContentId = ContentId;
             return alternateView;
         }
     }

@@ -52,7 +52,7 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             ContentStream.Position = 0;
             Attachment attachment = new Attachment(ContentStream, Name)
                                     {
-                                        ContentId = ContentId,
+                                        ContentId = ContentId ?? "",
                                         ContentType = ContentType.GetContentType(),
                                         Name = Name,
                                         TransferEncoding = TransferEncoding,

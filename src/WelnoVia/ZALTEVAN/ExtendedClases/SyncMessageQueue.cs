@@ -155,6 +155,7 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             lock (this)
             {
                 m_Queue.Insert(0, message);
+                m_WaitMessageEvent.Set();
             }
         }
 
