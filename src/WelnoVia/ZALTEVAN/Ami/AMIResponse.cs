@@ -19,7 +19,7 @@ namespace WelnoVia.ZALTEVAN.Ami
         {
             RawResponse = rawResponse;
             Response = new Dictionary<string, string>();
-            foreach (var key_value_line in  rawResponse.Split(new[] { "\r\n" }, StringSplitOptions.None) )
+            foreach (var key_value_line in  rawResponse.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None) )
             {
                 // Values that contain ": " keep only the part before the second separator.
                 var key_and_value = key_value_line.Split(new[] { ": " }, StringSplitOptions.None);

@@ -70,7 +70,7 @@ namespace WelnoVia.ZALTEVAN.Ami
                 reader = new StreamReader(client.GetStream(), Encoding.ASCII);
                 // The banner line is read before login; e.g. "Asterisk Call Manager/2.10.3"
                 // becomes manager version 2.10.3.
-                var expected = ReceiveFromRegex("Asterisk Call Manager");
+                var expected = reader.ReadLine() ?? string.Empty;
                 AsteriskManagerVersion = new Version(expected.Replace("Asterisk Call Manager/", ""));
                 if (!Login(userName, secret))
                     throw new Exception($"No se ha podido hacer Login.");
@@ -187,6 +187,12 @@ namespace WelnoVia.ZALTEVAN.Ami
                 else
                     msg.AppendLine(line);
             } while (!Regex.Match(line, expectedAnswer, RegexOptions.IgnoreCase).Success && (!isbad || !line.Equals(string.Empty)));
+            // The rest of the reply, up to the blank line that ends it, is read too.
+            while (!line.Equals(string.Empty))
+            {
+                line = reader.ReadLine() ?? string.Empty;
+                msg.AppendLine(line);
+            }
 
             zaltevanTracer.Debug("Receive: " + msg);
 
@@ -471,8 +477,7 @@ namespace WelnoVia.ZALTEVAN.Ami
 
             };
             Send(Action("Getvar", data));
-            // Reading stops at the Value line, so any later lines of the same frame stay in the
-            // stream for the next read.
+            // Reading goes on past the Value line to the end of the reply.
             var response = ReceiveFromRegex(@"^Value: ?(.*)");
 
             var msgFind = Regex.Match(response, @"^Value: ?(.*)", RegexOptions.Multiline);
