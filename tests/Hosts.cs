@@ -11,14 +11,15 @@ namespace WelnoVia.Tests
     /// <summary>Test helper: a server process started on 127.0.0.1 for one test, killed on Dispose.</summary>
     public sealed class Host : IDisposable
     {
-        public readonly int Port = FreePort();
+        public readonly int Port;
         public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
 
         /// <summary>Starts a program; {port} and {dir} in the arguments stand for this host's port and folder.</summary>
-        public Host(string program, string arguments)
+        public Host(string program, string arguments, int port = 0)
         {
+            Port = port == 0 ? FreePort() : port;
             _process = Process.Start(new ProcessStartInfo(program, arguments.Replace("{port}", Port.ToString()).Replace("{dir}", Dir))
             {
                 UseShellExecute = false,
@@ -54,9 +55,9 @@ namespace WelnoVia.Tests
         }
 
         /// <summary>Debian's python3-aiosmtpd, keeping each mail it receives in {dir}/mail/new.</summary>
-        public static Host Smtp()
+        public static Host Smtp(int port = 0)
         {
-            return new Host("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {dir}/mail");
+            return new Host("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {dir}/mail", port);
         }
 
         public static int FreePort()

@@ -193,10 +193,10 @@ namespace WelnoVia
 							m_zaltevanDatabase.CargaParam(oParamSelect, 2, "@nRet", -1, System.Data.SqlDbType.Int, ParameterDirection.Output);
 
 							ds2 = m_zaltevanDatabase.getDataSet("sp_FinalizaLogMasivo", oParamSelect);
-							if(oParamSelect[1, 2].ToString() == "-1")
+							if(oParamSelect[2, 2].ToString() == "-1")
 								throw new zaltevanException("Esta fallando el stored sp_FinalizaLogMasivo");
 
-							m_zaltevanBase.Trace("Eliminados " + oParamSelect[1, 2].ToString() + " registros." );
+							m_zaltevanBase.Trace("Eliminados " + oParamSelect[2, 2].ToString() + " registros." );
 
 							// The finish date returned by the procedure is copied into the row so
 							// the summary mail can show it.
