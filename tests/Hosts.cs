@@ -60,6 +60,12 @@ namespace WelnoVia.Tests
             return new Host("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {dir}/mail", port);
         }
 
+        /// <summary>Sends the host a signal, such as STOP or CONT.</summary>
+        public void Signal(string name)
+        {
+            Process.Start("kill", "-" + name + " " + _process.Id).WaitForExit();
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
