@@ -32,7 +32,8 @@ namespace WelnoVia.Tests
 
     public class LoggingTests
     {
-        private static string CaptureConsole(Action action)
+        /// <summary>Test helper: what the action writes to the console.</summary>
+        internal static string CaptureConsole(Action action)
         {
             var console = new StringWriter();
             Console.SetOut(console);

@@ -20,22 +20,22 @@ namespace WelnoVia.Tests
         [Fact]
         public void GlobalTracerWritesEachOutputAtItsLevelWithIndentation()
         {
-            var console = new StringWriter();
-            Console.SetOut(console);
             string log = Path.Combine(_dir, "global.log");
-            zaltevanTracer.addTracer(new zaltevanTracerToConsole { m_dLevel = zaltevanTracesLevel.Warning });
-            zaltevanTracer.addTracer(new zaltevanTracerToFile(log) { m_dLevel = zaltevanTracesLevel.Trace });
+            string shown = LoggingTests.CaptureConsole(() =>
+            {
+                zaltevanTracer.addTracer(new zaltevanTracerToConsole { m_dLevel = zaltevanTracesLevel.Warning });
+                zaltevanTracer.addTracer(new zaltevanTracerToFile(log) { m_dLevel = zaltevanTracesLevel.Trace });
 
-            zaltevanTracer.Debug("debug line");
-            zaltevanTracer.Trace("trace line", "Cat", 42);
-            zaltevanTracer.indentAll();
-            zaltevanTracer.Info("info line");
-            zaltevanTracer.unindentAll();
-            zaltevanTracer.Warning("warning line");
-            zaltevanTracer.Error("error line");
-            zaltevanTracer.removeAllTracers();
-            zaltevanTracer.Error("after removal");
-            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+                zaltevanTracer.Debug("debug line");
+                zaltevanTracer.Trace("trace line", "Cat", 42);
+                zaltevanTracer.indentAll();
+                zaltevanTracer.Info("info line");
+                zaltevanTracer.unindentAll();
+                zaltevanTracer.Warning("warning line");
+                zaltevanTracer.Error("error line");
+                zaltevanTracer.removeAllTracers();
+                zaltevanTracer.Error("after removal");
+            });
 
             string text = File.ReadAllText(log);
             Assert.DoesNotContain("debug line", text);
@@ -44,7 +44,6 @@ namespace WelnoVia.Tests
             Assert.Contains(" 02 ?[000-1]", text);
             Assert.Contains(" 01 ?[000-1]", text);
             Assert.DoesNotContain("after removal", text);
-            string shown = console.ToString();
             Assert.DoesNotContain("info line", shown);
             Assert.Contains("warning line", shown);
             Assert.Contains("error line", shown);
