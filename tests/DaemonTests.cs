@@ -34,7 +34,10 @@ namespace WelnoVia.Tests
                 {
                     key.SetValue("XMLFile", settings);
                     key.SetValue("SMTPSendMail", "1");
-                    key.SetValue("WriteToFile", "0");
+                    key.SetValue("WriteToFile", "1");
+                    key.SetValue("LogsFile", Path.Combine(smtp.Dir, "DaemonMasivos.log"));
+                    key.SetValue("FileBytes", "1000000");
+                    key.SetValue("MaxFiles", "5");
                 }
                 var start = new ProcessStartInfo("mono-service", "--debug -l:" + Path.Combine(smtp.Dir, "daemon.lock") + " " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DaemonMasivos.exe"))
                 {
@@ -62,6 +65,7 @@ namespace WelnoVia.Tests
                         Process.Start("kill", "-TERM " + daemon.Id).WaitForExit();
                         Assert.True(daemon.WaitForExit(10000));
                     }
+                    Assert.Contains("Se ha enviado mensaje con IdEnvioMensaje=1", File.ReadAllText(Path.Combine(smtp.Dir, "DaemonMasivos.log")));
                 }
             }
         }

@@ -219,10 +219,7 @@ namespace WelnoVia
 					// MaxFiles must then be integers or Convert throws.
 					if(m_zaltevanRegistry["WriteToFile"] == "1")
 					{
-						using(zaltevanTracerToRotateFiles zaltevanTracerFile = new zaltevanTracerToRotateFiles(m_zaltevanRegistry["LogsFile"], Convert.ToInt32(m_zaltevanRegistry["FileBytes"]), Convert.ToInt32(m_zaltevanRegistry["MaxFiles"])))
-						{
-							zaltevanTracer.addTracer(zaltevanTracerFile);
-						}
+						zaltevanTracer.addTracer(new zaltevanTracerToRotateFiles(m_zaltevanRegistry["LogsFile"], Convert.ToInt32(m_zaltevanRegistry["FileBytes"]), Convert.ToInt32(m_zaltevanRegistry["MaxFiles"])));
 					}
 
 					string szRutaXML = m_zaltevanRegistry["XMLFile"];
