@@ -56,8 +56,9 @@ namespace WelnoVia.Tests
             Assert.Equal(DBRConnectorType.IMAPS, mail.Protocol);
             Assert.Equal("agent", mail.User);
 
-            cisco.OnSetErrorMsg(this, new ErrorMsgEventArgs("line down"));
-            Assert.Equal("line down", Sql("SELECT sErrorMsg FROM tbDBRConnector WHERE idDBRConnector = 1"));
+            string down = "line down: " + new string('x', 400);
+            cisco.OnSetErrorMsg(this, new ErrorMsgEventArgs(down));
+            Assert.Equal(down, Sql("SELECT sErrorMsg FROM tbDBRConnector WHERE idDBRConnector = 1"));
             cisco.OnSetProperty(this, new PropertyEventArgs("Line", "101", "line"));
             cisco.OnSetProperty(this, new PropertyEventArgs("Device", "SEP01", "device"));
             Assert.Equal("101", Sql("SELECT sValue FROM tbDBRConnectorProperties WHERE idDBRConnector = 1 AND sKey = 'line'"));

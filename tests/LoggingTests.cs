@@ -54,13 +54,15 @@ namespace WelnoVia.Tests
                 var child = logger.CreateContext("Db", 7, "corr");
                 child.Warning("child warning");
                 child.Error("child error");
+                logger.CreateContext("Cache", 8, "other").Info("sibling info");
             });
             Assert.DoesNotContain("hidden", shown);
             Assert.Contains("? [-1] [", shown);
             Assert.Contains("Info: [] root info", shown);
             Assert.Contains("?.Db [7] [", shown);
-            Assert.Contains("Warning: [[corr] ] child warning", shown);
-            Assert.Contains("Error: [[corr] ] child error", shown);
+            Assert.Contains("Warning: [   [corr] ] child warning", shown);
+            Assert.Contains("Error: [   [corr] ] child error", shown);
+            Assert.Contains("Info: [   [other] ] sibling info", shown);
         }
 
         [Fact]
@@ -105,7 +107,8 @@ namespace WelnoVia.Tests
             ((ILogger)null).Safe().Error("no logger");
             ((IContextLogger)null).Safe().Error("no context logger");
             sink.Safe().Trace("safe");
-            Assert.Equal(new[] { "Debug ?: on", "Debug ?: before any level", "Error ?: above warning", "Trace ?: safe" }, sink.Lines);
+            sink.Safe().CreateContext("Hijo", 5, "k").Info("child");
+            Assert.Equal(new[] { "Debug ?: on", "Debug ?: before any level", "Error ?: above warning", "Trace ?: safe", "Info Hijo: child" }, sink.Lines);
         }
 
         [Fact]
@@ -161,7 +164,7 @@ namespace WelnoVia.Tests
             string text = File.ReadAllText(file);
             Assert.DoesNotContain("not written", text);
             Assert.Contains("Svc[00003]", text);
-            Assert.Contains("[c1] written", text);
+            Assert.Contains("]>    [c1] written", text);
         }
 
         private class LevelSource : IObservable<int>

@@ -63,17 +63,17 @@ namespace WelnoVia.Tests
             long opened, first, second;
 
             Assert.NotEqual(-1, misc.RouterOpenTransaction(7, new Dictionary<string, string> { { "cliente", "42" } }, "600111222", "900", "", out opened, out code, out cause));
-            Assert.NotEqual(-1, misc.Queue(7, 0, new Dictionary<long, long> { { 3, 50 } }, 0, 1, null, 0, "600111222", "900", "", opened, out first, out code, out cause));
+            Assert.NotEqual(-1, misc.Queue(7, 0, new Dictionary<long, long> { { 3, 50 } }, 0, 5, null, 0, "600111222", "900", "", opened, out first, out code, out cause));
             Assert.Equal(opened, first);
-            Assert.NotEqual(-1, misc.Queue(7, 0, null, 0, 5, null, 0, "600333444", "900", "", out second, out code, out cause));
+            Assert.NotEqual(-1, misc.Queue(7, 0, null, 0, 1, null, 0, "600333444", "900", "", out second, out code, out cause));
             Assert.Equal(new[] { opened, first, second }, preResponses);
 
             zaltevanCommMisc.GetQueuePositionData position;
             Assert.NotEqual(-1, misc.GetQueuePosition(first, out position, out code, out cause));
-            Assert.Equal(2, position.QueuePosition);
-            Assert.NotEqual(-1, misc.QueueUpdate(first, 101, null, 0, 9, out code, out cause));
-            misc.GetQueuePosition(first, out position, out code, out cause);
             Assert.Equal(1, position.QueuePosition);
+            Assert.NotEqual(-1, misc.QueueUpdate(first, 101, null, 0, 0, out code, out cause));
+            misc.GetQueuePosition(first, out position, out code, out cause);
+            Assert.Equal(2, position.QueuePosition);
 
             Assert.NotEqual(-1, misc.DeQueue(second, 3, out code, out cause));
             Assert.Equal(-1, misc.DeQueue(second, 3, out code, out cause));

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using WelnoVia;
@@ -63,6 +64,22 @@ namespace WelnoVia.Tests
             Assert.Contains("to a", File.ReadAllText(first));
             Assert.DoesNotContain("to a", File.ReadAllText(second));
             Assert.Contains("to b", File.ReadAllText(second));
+        }
+
+        [Fact]
+        public void AProgramLeavingItsAsyncFileTracerEndsPromptlyWithItsLastLineWritten()
+        {
+            string program = Path.Combine(_dir, "Program.cs"), log = Path.Combine(_dir, "exit.log");
+            File.WriteAllText(program, "class Program { static void Main() { WelnoVia.zaltevanTracer.addTracer(new WelnoVia.zaltevanTracerToFile(@\"" + log
+                + "\")); WelnoVia.zaltevanTracer.Info(\"last line\"); } }");
+            string library = typeof(zaltevanTracer).Assembly.Location;
+            Process.Start("mcs", "-r:\"" + library + "\" -out:\"" + Path.Combine(Path.GetDirectoryName(library), "ExitProgram.exe") + "\" \"" + program + "\"").WaitForExit();
+            using (Process run = Process.Start("mono", "\"" + Path.Combine(Path.GetDirectoryName(library), "ExitProgram.exe") + "\""))
+            {
+                Assert.True(run.WaitForExit(10000));
+                Assert.Equal(0, run.ExitCode);
+            }
+            Assert.Contains("last line", File.ReadAllText(log));
         }
 
         [Fact]

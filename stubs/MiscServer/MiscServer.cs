@@ -93,10 +93,17 @@ namespace MiscServer
 
         static Transaction NewTransaction(XElement op, bool queued)
         {
-            var t = new Transaction { Id = Interlocked.Increment(ref _nextId), Campaign = Number(op, "IdCampanya"), Agent = Number(op, "IdAgente"), Queued = queued, Priority = Number(op, "Prioridad"), Document = Number(op, "IdDocument") };
+            var t = new Transaction { Id = Interlocked.Increment(ref _nextId), Campaign = Number(op, "IdCampanya"), Agent = Number(op, "IdAgente"), Queued = queued, Document = Number(op, "IdDocument") };
+            Transactions[t.Id] = t;
+            return Take(t, op);
+        }
+
+        /// <summary>Takes the request's priority, data records and skills.</summary>
+        static Transaction Take(Transaction t, XElement op)
+        {
+            t.Priority = Number(op, "Prioridad");
             foreach (XElement dr in op.Descendants("DataRecord")) t.Values[(string)dr.Element("Data")] = (string)dr.Element("Value");
             foreach (XElement s in op.Descendants("Skill")) t.Skills[(string)s.Element("IdSkill")] = (string)s.Element("MinValue");
-            Transactions[t.Id] = t;
             return t;
         }
 
@@ -133,7 +140,7 @@ namespace MiscServer
                 case "QueueDocument":
                     t = Find(op);
                     if (t == null) t = NewTransaction(op, true);
-                    else { t.Queued = true; t.Campaign = Number(op, "IdCampanya"); t.Agent = Number(op, "IdAgente"); }
+                    else { t.Queued = true; t.Campaign = Number(op, "IdCampanya"); t.Agent = Number(op, "IdAgente"); Take(t, op); }
                     return Done(response, new XElement("IdTransaccion", t.Id));
                 case "ForwardDocument":
                     t = Find(op, "CurrentTransactionId");
@@ -145,8 +152,7 @@ namespace MiscServer
                     t = Find(op);
                     if (t == null || !t.Queued) return Refused(response, 3, "Transaccion no encolada");
                     t.Agent = Number(op, "IdAgente");
-                    t.Priority = Number(op, "Prioridad");
-                    foreach (XElement s in op.Descendants("Skill")) t.Skills[(string)s.Element("IdSkill")] = (string)s.Element("MinValue");
+                    Take(t, op);
                     return Done(response);
                 case "GetQueuePosition":
                     t = Find(op);

@@ -3,7 +3,7 @@
 -- columns and routines that the code names.
 CREATE TABLE tbRouteStrategy (idStrategy bigint PRIMARY KEY, DN varchar(50));
 CREATE TABLE tbDBRConnector (idDBRConnector bigint PRIMARY KEY, sName varchar(100), state int NOT NULL,
-    idStrategy bigint, sURL varchar(1000), sErrorMsg varchar(255), Classes varchar(255));
+    idStrategy bigint, sURL varchar(1000), sErrorMsg varchar(2000), Classes varchar(255));
 CREATE TABLE tbDBRConnectorProperties (idDBRConnector bigint NOT NULL, sKey varchar(255) NOT NULL, sValue varchar(255),
     PRIMARY KEY (idDBRConnector, sKey));
 CREATE TABLE tbSchedule (idSchedule bigint PRIMARY KEY, Name varchar(100), Description varchar(255));

@@ -101,9 +101,7 @@ namespace ZALTEVAN.Core.Logging
 
         public IContextLogger CreateContext(string category, int id, string correlation, bool tab = true)
         {
-            // As in the file adapter, the post-increment indents this logger and not the child
-            // returned.
-            int indentLevel = tab ? _IndentLevel++ : _IndentLevel;
+            int indentLevel = tab ? _IndentLevel + 1 : _IndentLevel;
             // The category is always joined, so the root's "?" stays in, e.g. "?.Db".
             return new ConsoleLogger(_traceLevel, _Category + '.' + category, id, correlation, indentLevel);
         }

@@ -209,9 +209,7 @@ namespace ZALTEVAN.Core.Logging
 
         public IContextLogger CreateContext(string category, int id, string correlation, bool tab = true)
         {
-            // Post-increment: the child keeps the current level and this logger is the one
-            // indented further. Each call moves this logger one step deeper.
-            int indentLevel = tab ? _IndentLevel++ : _IndentLevel;
+            int indentLevel = tab ? _IndentLevel + 1 : _IndentLevel;
             // The root category "?" is replaced rather than prefixed, e.g. "?" plus "Db" gives
             // "Db", while "Svc" plus "Db" gives "Svc.Db".
             var mix_category = (_Category == DEFAULT_CATEGORY) ? category : $"{_Category}.{category}";

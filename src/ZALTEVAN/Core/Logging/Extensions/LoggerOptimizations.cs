@@ -216,11 +216,8 @@ namespace ZALTEVAN.Core.Logging.Extensions
             string correlation = "",
             bool tab = false)
         {
-            // The child context is discarded and the unwrapped inner logger is returned, so the
-            // result has no condition.
             if (_logger == null) return this;
-            _logger.CreateContext(category, id, correlation, tab);
-            return _logger;
+            return new MaybeContextLogger(_logger.CreateContext(category, id, correlation, tab), _condition);
         }
     }
 
