@@ -68,42 +68,80 @@ namespace WelnoVia.Tests
             Assert.Equal("Faulty: no CTI", Sql("SELECT sErrorMsg FROM tbDBRConnector WHERE idDBRConnector = 1"));
         }
 
-        [Fact]
-        public void SchedulesLoadWithConditionsListByCampaignAndUpdate()
+        /// <summary>Test helper: the SQL Server stand-in handing on to the Evolution database, and its FreeTDS connection string.</summary>
+        private static Host SqlServer(out string connectionString)
         {
-            Sql("DELETE FROM tbScheduleConditions WHERE idSchedule IN (20, 21)");
-            Sql("DELETE FROM tbSchedule WHERE idSchedule IN (20, 21)");
-            Sql("DELETE FROM CAMPANYA WHERE IDCAMPANYA IN (30, 31)");
-            Sql("INSERT INTO tbSchedule (idSchedule, Name, Description) VALUES (?, ?, ?)", 20, "Office", "Weekdays");
-            Sql("INSERT INTO tbSchedule (idSchedule, Name, Description) VALUES (?, ?, ?)", 21, "Night", "Nights");
-            Sql("INSERT INTO CAMPANYA (IDCAMPANYA, IdSchedule) VALUES (?, ?), (?, ?)", 30, 20, 31, 21);
-            Sql("INSERT INTO tbScheduleConditions (idScheduleCondition, idSchedule, Type, TimeStart, TimeFinish, WeekDayStart, WeekDayFinish) VALUES (?, ?, ?, ?, ?, ?, ?)",
-                22, 20, 0, new DateTime(1911, 1, 1, 9, 0, 0), new DateTime(1911, 1, 1, 18, 0, 0), 1, 5);
-            Sql("INSERT INTO tbScheduleConditions (idScheduleCondition, idSchedule, Type, DateStart, DateFinish) VALUES (?, ?, ?, ?, ?)",
-                23, 20, 1, new DateTime(2026, 12, 25), new DateTime(2026, 12, 26));
+            Host host = SqlServerTests.SqlServer("", Evolution);
+            connectionString = "Driver={FreeTDS};Server=127.0.0.1;Port=" + host.Port + ";TDS_Version=7.4;UID=evolution;PWD=evolution;Database=evolution";
+            return host;
+        }
 
-            string error;
-            var office = new Schedule(20, Evolution, out error);
-            Assert.Equal("", error);
-            Assert.Equal("Office", office.Name);
-            ScheduleCondition hours = office.ScheduleConditions[22];
-            Assert.Equal(new DateTime(1911, 1, 1, 9, 0, 0), hours.TimeStart);
-            Assert.Equal(DayOfWeek.Friday, hours.WeekDayFinish);
-            Assert.Equal(ScheduleState.Off, office.ScheduleConditions[23].Type);
-            Assert.Equal(DateTime.MinValue, office.ScheduleConditions[23].TimeStart);
+        [Fact]
+        public void SchedulesAndConditionsAreInsertedLoadedListedUpdatedAndDeletedOverFreeTds()
+        {
+            string tds, error;
+            using (SqlServer(out tds))
+            {
+                long office = new Schedule(tds).DbInsert("Office", "Weekdays", out error);
+                long night = new Schedule(tds).DbInsert("Night", null, out error);
+                Assert.Equal("", error);
+                long hoursId = new ScheduleCondition(office, 0, tds, out error).DbInsert(ScheduleState.On, null, null, new DateTime(2000, 1, 1, 9, 0, 30),
+                    new DateTime(2000, 1, 1, 18, 0, 0), null, null, null, null, null, null, null, (int)DayOfWeek.Monday, (int)DayOfWeek.Friday, out error);
+                Assert.Equal("", error);
+                long holiday = new ScheduleCondition(office, 0, tds, out error).DbInsert(ScheduleState.Off, new DateTime(2026, 12, 25), new DateTime(2026, 12, 26),
+                    null, null, 12, null, null, 25, null, null, null, null, null, out error);
 
-            Assert.Equal(new[] { "Night", "Office" }, new Schedule(Evolution).DbGetListByCampaign(new List<long> { 30, 31 }, out error).Select(s => s.Name));
-            Assert.Empty(new Schedule(Evolution).DbGetListByCampaign(new List<long>(), out error));
-            Assert.NotEqual("", error);
+                var loaded = new Schedule(office, tds, out error);
+                Assert.Equal("", error);
+                Assert.Equal("Office", loaded.Name);
+                ScheduleCondition hours = loaded.ScheduleConditions[hoursId];
+                Assert.Equal(new DateTime(1911, 1, 1, 9, 0, 0), hours.TimeStart);
+                Assert.Equal(new int?[] { 0, 0, 0 }, new[] { hours.Month, hours.MonthDay, hours.MonthFinish });
+                Assert.Equal(DayOfWeek.Friday, hours.WeekDayFinish);
+                Assert.Equal(ScheduleState.Off, loaded.ScheduleConditions[holiday].Type);
+                Assert.Equal(new int?[] { 12, 25 }, new[] { loaded.ScheduleConditions[holiday].Month, loaded.ScheduleConditions[holiday].MonthDay });
+                Assert.Equal(DateTime.MinValue, loaded.ScheduleConditions[holiday].TimeStart);
 
-            Assert.True(office.DbUpdate(20, "Office hours", "Mon-Fri", out error));
-            Assert.True(hours.DbUpdate(ScheduleState.On, null, null, new DateTime(2000, 1, 1, 8, 30, 0), new DateTime(2000, 1, 1, 17, 0, 0),
-                0, 0, 0, 0, 0, 0, 0, (int)DayOfWeek.Monday, (int)DayOfWeek.Thursday, out error));
-            var updated = new Schedule(20, Evolution, out error);
-            Assert.Equal("Office hours", updated.Name);
-            Assert.Equal(new DateTime(1911, 1, 1, 8, 30, 0), updated.ScheduleConditions[22].TimeStart);
-            Assert.Equal(DayOfWeek.Thursday, updated.ScheduleConditions[22].WeekDayFinish);
-            Assert.False(new Schedule(Evolution).DbUpdate(99, "None", "", out error));
+                Sql("DELETE FROM CAMPANYA WHERE IDCAMPANYA IN (30, 31)");
+                Sql("INSERT INTO CAMPANYA (IDCAMPANYA, IdSchedule) VALUES (?, ?), (?, ?)", 30, office, 31, night);
+                Assert.Equal(new[] { "Night", "Office" }, new Schedule(tds).DbGetListByCampaign(new List<long> { 30, 31 }, out error).Select(s => s.Name));
+                Assert.Empty(new Schedule(tds).DbGetListByCampaign(new List<long>(), out error));
+                Assert.NotEqual("", error);
+
+                Assert.True(loaded.DbUpdate(office, "Office hours", "Mon-Fri", out error));
+                Assert.True(hours.DbUpdate(ScheduleState.On, null, null, new DateTime(2000, 1, 1, 8, 30, 0), new DateTime(2000, 1, 1, 17, 0, 0),
+                    null, null, null, null, null, null, null, (int)DayOfWeek.Monday, (int)DayOfWeek.Thursday, out error));
+                Assert.True(loaded.ScheduleConditions[holiday].DbDelete(out error));
+                var updated = new Schedule(office, tds, out error);
+                Assert.Equal("Office hours", updated.Name);
+                Assert.Equal(new[] { hoursId }, updated.ScheduleConditions.Keys);
+                Assert.Equal(new DateTime(1911, 1, 1, 8, 30, 0), updated.ScheduleConditions[hoursId].TimeStart);
+                Assert.Equal(DayOfWeek.Thursday, updated.ScheduleConditions[hoursId].WeekDayFinish);
+
+                Assert.True(new Schedule(tds).DbDelete(office, out error));
+                Assert.Equal(0L, Convert.ToInt64(Sql("SELECT count(*) FROM tbScheduleConditions WHERE idSchedule = ?", office)));
+                Assert.False(new Schedule(tds).DbDelete(office, out error));
+                Assert.Equal("Error al actualizar el calendario.", error);
+            }
+        }
+
+        [Fact]
+        public void ContactoDocIsAddedByItsProcedureAndGetsItsTimesOverFreeTds()
+        {
+            string tds;
+            using (SqlServer(out tds))
+            {
+                var contact = new ContactoDoc(tds);
+                var start = new DateTime(2026, 1, 5, 9, 30, 0);
+                contact.Load(-1, 77, "Factura", 11, 12, 13, 14, 0, 15, 16, start, start.AddSeconds(5), start.AddMinutes(3), ETipoContacto.Sujeto,
+                    ESentidoContacto.Entrada, ECanal.Telefonico, false, "ana@example.com", "soporte@example.com", "Texto", 0, "loc");
+                long id = contact.AltaContactoDoc();
+                Assert.True(id > 0);
+                Assert.Equal(id, contact.IdContacto);
+                Assert.Equal("77 Factura 11 15 ana@example.com Texto 1 1 2026-01-05 09:30:00 2026-01-05 09:30:05 2026-01-05 09:33:00",
+                    Sql("SELECT concat_ws(' ', idDocument, sSubject, idTransaccion, idSujeto, sOrigen, sContenido, nTipo, nSentido, tInicio, tEstablecimiento, tFinal) " +
+                        "FROM tbContactos WHERE idContacto = ?", id));
+            }
         }
 
         [Fact]

@@ -10,12 +10,12 @@ namespace WelnoVia.Tests
 {
     public class SqlServerTests
     {
-        /// <summary>Test helper: the SQL Server stand-in over a data file with the given elements.</summary>
-        public static Host SqlServer(string elements)
+        /// <summary>Test helper: the SQL Server stand-in over a data file with the given elements, handing on to the database if one is given.</summary>
+        public static Host SqlServer(string elements, string database = "")
         {
             string data = Path.GetTempFileName();
             File.WriteAllText(data, "<Data>" + elements + "</Data>");
-            return Host.Stub("SqlServer", "\"" + data + "\" {port}");
+            return Host.Stub("SqlServer", "\"" + data + "\" {port} " + (database == "" ? "" : "\"" + database + "\""));
         }
 
         [Fact]

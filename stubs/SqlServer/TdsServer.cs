@@ -1,11 +1,13 @@
 // Stand-in for Microsoft SQL Server, which cannot be had here: just enough of the TDS protocol
 // (public MS-TDS specification, TDS 7.4) for Mono's SqlClient to run stored procedures.
-// Usage: mono SqlServer.exe <data file> [port, 1433 by default]
+// Usage: mono SqlServer.exe <data file> [port, 1433 by default] [ODBC connection string]
 // It listens on 127.0.0.1, answers pre-login with "encryption not supported" (so the session
 // stays in clear), accepts any login, runs RPC calls of the procedures in Procedures.cs with
 // int, (n)varchar and datetime parameters, and answers result sets, output values and the return
 // status. Transaction manager requests (begin, commit, rollback) are acknowledged and printed.
-// An unknown procedure gets SQL Server's error 2812.
+// With a connection string, each session opens its own connection to that database and hands on
+// (Database.cs) SQL batches, sp_executesql and calls of any other procedure; without one, an
+// unknown procedure gets SQL Server's error 2812.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,13 +24,14 @@ namespace SqlServer
         public static void Main(string[] args)
         {
             var procedures = new Procedures(args[0]);
+            string database = args.Length > 2 ? args[2] : null;
             var listener = new TcpListener(IPAddress.Loopback, args.Length > 1 ? int.Parse(args[1]) : 1433);
             listener.Start();
             Console.WriteLine("listening");
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();
-                new Thread(() => new TdsSession(client, procedures).Run()) { IsBackground = true }.Start();
+                new Thread(() => new TdsSession(client, procedures, database).Run()) { IsBackground = true }.Start();
             }
         }
     }
@@ -47,20 +50,24 @@ namespace SqlServer
     {
         public readonly List<KeyValuePair<string[], List<object[]>>> Tables = new List<KeyValuePair<string[], List<object[]>>>();
         public int ReturnStatus;
+        public int Count = -1;
         public string Error;
     }
 
     class TdsSession
     {
-        const byte INTN = 0x26, DATETIMN = 0x6F, NVARCHAR = 0xE7, BIGVARCHAR = 0xA7;
+        const byte INTN = 0x26, DATETIMN = 0x6F, NVARCHAR = 0xE7, BIGVARCHAR = 0xA7, NUMERICN = 0x6C;
         readonly TcpClient _client;
         readonly Stream _stream;
         readonly Procedures _procedures;
+        readonly string _connectionString;
+        Database _database;
         readonly MemoryStream _out = new MemoryStream();
         long _transaction;
 
-        public TdsSession(TcpClient client, Procedures procedures)
+        public TdsSession(TcpClient client, Procedures procedures, string connectionString)
         {
+            _connectionString = connectionString;
             _client = client;
             _stream = client.GetStream();
             _procedures = procedures;
@@ -69,6 +76,7 @@ namespace SqlServer
         public void Run()
         {
             using (_client)
+            using (_database = _connectionString == null ? null : new Database(_connectionString))
             {
                 try
                 {
@@ -80,6 +88,7 @@ namespace SqlServer
                         {
                             case 0x12: PreLogin(); break;
                             case 0x10: Login(); break;
+                            case 0x01: Batch(new BinaryReader(new MemoryStream(message), Encoding.Unicode)); break;
                             case 0x03: Rpc(new BinaryReader(new MemoryStream(message), Encoding.Unicode)); break;
                             case 0x0E: TransactionManager(new BinaryReader(new MemoryStream(message), Encoding.Unicode)); break;
                             default: Done(0xFD, 0x0002, 0, 0); break;
@@ -210,13 +219,42 @@ namespace SqlServer
             while (reader.BaseStream.Position < reader.BaseStream.Length)
                 parameters.Add(ReadParam(reader));
 
-            Result result = _procedures.Run(name.Replace("dbo.", "").Trim('[', ']'), parameters);
-            if (result == null)
+            string procedure = name.Replace("dbo.", "").Trim('[', ']');
+            Result result = name == "#10" && _database != null ? _database.Execute((string)parameters[0].Value, parameters.Skip(2).Select(p => p.Value))
+                : _procedures.Run(procedure, parameters) ?? (_database == null ? null : _database.Call(procedure, parameters));
+            if (result == null || result.Error != null)
             {
-                Error(2812, 62, 16, "Could not find stored procedure '" + name + "'.");
+                if (result == null) Error(2812, 62, 16, "Could not find stored procedure '" + name + "'.");
+                else Error(50000, 1, 16, result.Error);
                 Done(0xFE, 0x0002, 0xE0, 0);
                 return;
             }
+            Results(result, 0xFF);
+            Byte(0x79); Int(result.ReturnStatus);
+            for (int i = 0; i < parameters.Count; i++)
+            {
+                Param p = parameters[i];
+                if (!p.Output) continue;
+                Byte(0xAC); Short(i); BVarchar(p.Name); Byte(1); Int(0); Short(0);
+                TypeInfo(p.Type == BIGVARCHAR ? NVARCHAR : p.Type, p.Value);
+                Value(p.Type == BIGVARCHAR ? NVARCHAR : p.Type, p.Value);
+            }
+            Done(0xFE, 0, 0xE0, 0);
+        }
+
+        void Batch(BinaryReader reader)
+        {
+            SkipHeaders(reader);
+            string text = new string(reader.ReadChars((int)(reader.BaseStream.Length - reader.BaseStream.Position) / 2));
+            Result result = _database == null ? new Result { Error = "No database to run the batch." } : _database.Execute(text, new object[0]);
+            if (result.Error != null) Error(50000, 1, 16, result.Error);
+            Results(result, 0xFD);
+            Done(0xFD, result.Error != null ? 0x0002 : 0, 0, 0);
+        }
+
+        /// <summary>Writes the result sets, each closed by a DONE of the given token, then the count of changed rows.</summary>
+        void Results(Result result, int token)
+        {
             foreach (var table in result.Tables)
             {
                 byte[] types = ColumnMetadata(table.Key, table.Value);
@@ -225,18 +263,9 @@ namespace SqlServer
                     Byte(0xD1);
                     for (int c = 0; c < row.Length; c++) Value(types[c], row[c]);
                 }
-                Done(0xFF, 0x0011, 0xC1, table.Value.Count);
+                Done(token, 0x0011, 0xC1, table.Value.Count);
             }
-            Byte(0x79); Int(result.ReturnStatus);
-            for (int i = 0; i < parameters.Count; i++)
-            {
-                Param p = parameters[i];
-                if (!p.Output) continue;
-                Byte(0xAC); Short(i); BVarchar(p.Name); Byte(1); Int(0); Short(0);
-                TypeInfo(p.Type == BIGVARCHAR ? NVARCHAR : p.Type);
-                Value(p.Type == BIGVARCHAR ? NVARCHAR : p.Type, p.Value);
-            }
-            Done(0xFE, 0, 0xE0, 0);
+            if (result.Count >= 0) Done(token, 0x0011, 0, result.Count);
         }
 
         void Error(int number, int state, int severity, string text)
@@ -250,7 +279,7 @@ namespace SqlServer
 
         static byte TypeOf(object value)
         {
-            return value is int ? INTN : value is DateTime ? DATETIMN : NVARCHAR;
+            return value is int || value is long ? INTN : value is DateTime ? DATETIMN : value is decimal ? NUMERICN : NVARCHAR;
         }
 
         byte[] ColumnMetadata(string[] names, List<object[]> rows)
@@ -261,17 +290,19 @@ namespace SqlServer
             {
                 types[c] = TypeOf(rows.Select(r => r[c]).FirstOrDefault(v => v != null));
                 Int(0); Short(0x0001);
-                TypeInfo(types[c]);
+                TypeInfo(types[c], rows.Select(r => r[c]).FirstOrDefault(v => v != null));
                 BVarchar(names[c]);
             }
             return types;
         }
 
-        void TypeInfo(byte type)
+        /// <summary>The type of a column or output value; a bigint value makes INTN 8 bytes long.</summary>
+        void TypeInfo(byte type, object sample)
         {
             Byte(type);
-            if (type == INTN) Byte(4);
+            if (type == INTN) Byte(sample is long ? 8 : 4);
             else if (type == DATETIMN) Byte(8);
+            else if (type == NUMERICN) { Byte(17); Byte(38); Byte(0); }
             else { Short(8000); Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); }
         }
 
@@ -284,7 +315,14 @@ namespace SqlServer
                 Short(text.Length); Bytes(text);
             }
             else if (value == null) Byte(0);
+            else if (type == INTN && value is long) { Byte(8); Long((long)value); }
             else if (type == INTN) { Byte(4); Int(Convert.ToInt32(value)); }
+            else if (type == NUMERICN)
+            {
+                // Numeric with scale 0: sign, then the magnitude in 16 bytes, low bytes first.
+                int[] bits = decimal.GetBits(decimal.Truncate(Convert.ToDecimal(value)));
+                Byte(17); Byte(bits[3] < 0 ? 0 : 1); Int(bits[0]); Int(bits[1]); Int(bits[2]); Int(0);
+            }
             else
             {
                 DateTime date = (DateTime)value;
@@ -311,6 +349,21 @@ namespace SqlServer
                     else if (p.Type == 0x26)
                         p.Value = length == 8 ? BitConverter.ToInt64(data, 0) : length == 4 ? BitConverter.ToInt32(data, 0) : length == 2 ? BitConverter.ToInt16(data, 0) : (object)(int)data[0];
                     else p.Value = data;
+                    break;
+                case 0x6A: case 0x6C:
+                    p.Type = NUMERICN;
+                    reader.ReadBytes(2);
+                    byte scale = reader.ReadByte(), size = reader.ReadByte();
+                    if (size == 0) break;
+                    bool positive = reader.ReadByte() == 1;
+                    byte[] magnitude = new byte[16];
+                    reader.Read(magnitude, 0, size - 1);
+                    p.Value = new decimal(BitConverter.ToInt32(magnitude, 0), BitConverter.ToInt32(magnitude, 4), BitConverter.ToInt32(magnitude, 8), !positive, scale);
+                    break;
+                case 0x63: case 0x23:
+                    reader.ReadBytes(4 + 5);
+                    int textLength = reader.ReadInt32();
+                    if (textLength >= 0) p.Value = (p.Type == 0x63 ? Encoding.Unicode : Encoding.GetEncoding(1252)).GetString(reader.ReadBytes(textLength));
                     break;
                 case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5:
                     int max = reader.ReadUInt16();
