@@ -288,9 +288,10 @@ namespace SqlServer
             Byte(0x81); Short(names.Length);
             for (int c = 0; c < names.Length; c++)
             {
-                types[c] = TypeOf(rows.Select(r => r[c]).FirstOrDefault(v => v != null));
+                object sample = rows.Select(r => r[c]).FirstOrDefault(v => v != null);
+                types[c] = TypeOf(sample);
                 Int(0); Short(0x0001);
-                TypeInfo(types[c], rows.Select(r => r[c]).FirstOrDefault(v => v != null));
+                TypeInfo(types[c], sample);
                 BVarchar(names[c]);
             }
             return types;
