@@ -37,7 +37,7 @@ namespace WelnoVia.Tests
             Sql("DELETE FROM tbDBRConnector WHERE idDBRConnector IN (1, 2, 3)");
             Sql("DELETE FROM tbRouteStrategy WHERE idStrategy = 10");
             Sql("INSERT INTO tbRouteStrategy (idStrategy, DN) VALUES (?, ?)", 10, "5000");
-            Sql("INSERT INTO tbDBRConnector (idDBRConnector, sName, state, idStrategy, sURL, Classes) VALUES (?, ?, ?, ?, ?, ?)", 1, "Cisco", 1, 10, "ciscocm://cucm.example.com:2748/?user=tapi&password=secret", "voice");
+            Sql("INSERT INTO tbDBRConnector (idDBRConnector, sName, state, idStrategy, sURL, Classes) VALUES (?, ?, ?, ?, ?, ?)", 1, "Cisco", 1, 10, "ciscocm://cucm.example.com:2748/?user=tapi&Password=secret", "voice");
             Sql("INSERT INTO tbDBRConnector (idDBRConnector, sName, state, idStrategy, sURL, Classes) VALUES (?, ?, ?, ?, ?, ?)", 2, "Mail", 1, 10, "imaps://agent:secret@mail.example.com/", "mail");
             Sql("INSERT INTO tbDBRConnector (idDBRConnector, sName, state, idStrategy, sURL, Classes) VALUES (?, ?, ?, ?, ?, ?)", 3, "Off", 0, 10, "ast://pbx.example.com/", "voice");
             Sql("INSERT INTO tbDBRConnectorProperties (idDBRConnector, sKey, sValue) VALUES (?, ?, ?)", 1, "line", "100");
@@ -48,6 +48,7 @@ namespace WelnoVia.Tests
             DBRConnector cisco = voice.Single();
             Assert.Equal(DBRConnectorType.CISCO, cisco.Protocol);
             Assert.Equal("100", cisco.Properties["line"]);
+            Assert.Equal("ciscocm://cucm.example.com:2748/?user=tapi&Password=******", cisco.URLSecretFree);
             Assert.Equal(new[] { 1L, 2L }, new DBRConnector(Evolution).DbGetList(new List<string> { "voice", "mail" },
                 new List<DBRConnectorType> { DBRConnectorType.CISCO, DBRConnectorType.IMAPS }, out error).Select(c => c.IdDBRConnector));
 
@@ -96,7 +97,8 @@ namespace WelnoVia.Tests
                 Assert.Equal("Office", loaded.Name);
                 ScheduleCondition hours = loaded.ScheduleConditions[hoursId];
                 Assert.Equal(new DateTime(1911, 1, 1, 9, 0, 0), hours.TimeStart);
-                Assert.Equal(new int?[] { 0, 0, 0 }, new[] { hours.Month, hours.MonthDay, hours.MonthFinish });
+                Assert.Equal(new int?[] { null, null, null }, new[] { hours.Month, hours.MonthDay, hours.MonthFinish });
+                Assert.Null(loaded.ScheduleConditions[holiday].WeekDayStart);
                 Assert.Equal(DayOfWeek.Friday, hours.WeekDayFinish);
                 Assert.Equal(ScheduleState.Off, loaded.ScheduleConditions[holiday].Type);
                 Assert.Equal(new int?[] { 12, 25 }, new[] { loaded.ScheduleConditions[holiday].Month, loaded.ScheduleConditions[holiday].MonthDay });

@@ -25,6 +25,7 @@ namespace WelnoVia.Tests
                                        "<Message IdEnvioMensaje='2' idLog='7' tipo='mail' eTo='luis@example.com' sAsunto='Otro' sBody='Texto' />" +
                                        "<Message IdEnvioMensaje='3' tipo='sms' eTo='600111222' sAsunto='' sBody='Sms' />"))
             {
+                Assert.DoesNotContain("secret", Assert.Throws<ArgumentException>(() => new zaltevanDatabase("", "Evolution", "sa", "secret")).Message);
                 var db = new zaltevanDatabase("127.0.0.1," + sql.Port, "Evolution", "sa", "secret");
                 object[,] parameters = new object[3, 4];
                 db.CargaParam(parameters, 0, "@msgType", "email", SqlDbType.VarChar);

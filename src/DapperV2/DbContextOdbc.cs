@@ -21,7 +21,7 @@ namespace DapperV2
             }
             catch (Exception )
             {
-                return null;
+                throw;
             }
         }
 

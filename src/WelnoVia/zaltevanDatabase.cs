@@ -61,24 +61,23 @@ namespace WelnoVia
 
             if (sSQLServerName == "")
             {
-                // The message embeds every argument, password included, so it reaches any handler
-                // or log that reads the exception text.
-                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", " + sDBPassword + ")", "sSQLServerName");
+                // The message embeds every argument but the password, which is masked as in ToString.
+                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", ****)", "sSQLServerName");
             }
 
             if (sDBName == "")
             {
-                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", " + sDBPassword + ")", "sDBName");
+                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", ****)", "sDBName");
             }
 
             if (sDBUser == "")
             {
-                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", " + sDBPassword + ")", "sDBUser");
+                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", ****)", "sDBUser");
             }
 
             if (sDBPassword == "")
             {
-                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", " + sDBPassword + ")", "sDBPassword");
+                throw new System.ArgumentException("zaltevanDatabase - zaltevanDatabase(" + sSQLServerName + ", " + sDBName + ", " + sDBUser + ", ****)", "sDBPassword");
             }
 
             m_sSQLServerName = sSQLServerName; 
@@ -284,23 +283,21 @@ namespace WelnoVia
                         // below; a null in column 1 or 3 throws.
                         if (vParams[i, 1].ToString() != "")
                         {
-                            // AddWithValue receives the SqlDbType enum as the value; the real
-                            // value and the direction are set on the next two lines.
-                            objSqlCommand.Parameters.AddWithValue(vParams[i, 1].ToString(), vParams[i, 0]);
+                            // The parameter takes the declared SqlDbType; the value and the
+                            // direction are set on the next two lines.
+                            objSqlCommand.Parameters.Add(vParams[i, 1].ToString(), (SqlDbType)vParams[i, 0]);
                             objSqlCommand.Parameters[vParams[i, 1].ToString()].Value = vParams[i, 2];
                             objSqlCommand.Parameters[vParams[i, 1].ToString()].Direction = ((ParameterDirection)vParams[i, 3]);
                         }
 
-                        // This check sits outside the name test, so an unnamed Output row is still
-                        // recorded in vOutParams, and the copy-back then looks up an empty
-                        // parameter name.
+                        // This check sits outside the name test, so an unnamed Output row looks up
+                        // an empty parameter name, which throws.
                         if (ParameterDirection.Output == ((ParameterDirection)vParams[i, 3]))
                         {
-                            // The size is always set on parameter 0, whichever row is the output
-                            // one, so a VarChar parameter in first place gets Size 1000.
-                            if (objSqlCommand.Parameters[0].SqlDbType == SqlDbType.VarChar)
+                            // A VarChar output parameter gets Size 1000.
+                            if (objSqlCommand.Parameters[vParams[i, 1].ToString()].SqlDbType == SqlDbType.VarChar)
                             {
-                                objSqlCommand.Parameters[0].Size = 1000;
+                                objSqlCommand.Parameters[vParams[i, 1].ToString()].Size = 1000;
                             }
                             vOutParams.Add(i);
                         }
@@ -319,8 +316,6 @@ namespace WelnoVia
                         vParams[(int)vOutParams[(int)i], 2] = objSqlCommand.Parameters[vParams[(int)vOutParams[(int)i], 1].ToString()].Value;
                     }
                 }
-                // On an exception this line is skipped and the connection stays open until a later
-                // call reuses it.
                 CerrarConexion();
 
                 Debug(String.Format("Completado. zaltevanDatabase - getDataSet(\"" + SP + "\")."));
@@ -329,6 +324,7 @@ namespace WelnoVia
             }
             catch (Exception ex)
             {
+                CerrarConexion();
                 throw new zaltevanException("zaltevanDatabase - getDataSet(\"" + SP + "\")", ex);
             }
             finally
@@ -372,16 +368,16 @@ namespace WelnoVia
                     {
                         if (vParams[i, 1].ToString() != "")
                         {
-                            objSqlCommand.Parameters.AddWithValue(vParams[i, 1].ToString(), vParams[i, 0]);
+                            objSqlCommand.Parameters.Add(vParams[i, 1].ToString(), (SqlDbType)vParams[i, 0]);
                             objSqlCommand.Parameters[vParams[i, 1].ToString()].Value = vParams[i, 2];
                             objSqlCommand.Parameters[vParams[i, 1].ToString()].Direction = ((ParameterDirection)vParams[i, 3]);
 
                             // Unlike getDataSet, here only named rows can be recorded as outputs.
                             if (ParameterDirection.Output == ((ParameterDirection)vParams[i, 3]))
                             {
-                                if (objSqlCommand.Parameters[0].SqlDbType == SqlDbType.VarChar)
+                                if (objSqlCommand.Parameters[vParams[i, 1].ToString()].SqlDbType == SqlDbType.VarChar)
                                 {
-                                    objSqlCommand.Parameters[0].Size = 1000;
+                                    objSqlCommand.Parameters[vParams[i, 1].ToString()].Size = 1000;
                                 }
                                 vOutParams.Add(i);
                             }
@@ -409,6 +405,7 @@ namespace WelnoVia
             }
             catch (Exception ex)
             {
+                CerrarConexion();
                 throw new zaltevanException("zaltevanDatabase - execStoredProcedure(\"" + SP + "\")", ex);
             }
             finally

@@ -9,9 +9,9 @@ CREATE TABLE tbDBRConnectorProperties (idDBRConnector bigint NOT NULL, sKey varc
 CREATE TABLE tbSchedule (idSchedule bigint PRIMARY KEY, Name varchar(100), Description varchar(255));
 CREATE TABLE tbScheduleConditions (idScheduleCondition bigint PRIMARY KEY, idSchedule bigint NOT NULL, Type int,
     DateStart timestamp, DateFinish timestamp, TimeStart timestamp, TimeFinish timestamp,
-    Month int NOT NULL DEFAULT 0, MonthStart int NOT NULL DEFAULT 0, MonthFinish int NOT NULL DEFAULT 0,
-    MonthDay int NOT NULL DEFAULT 0, MonthDayStart int NOT NULL DEFAULT 0, MonthDayFinish int NOT NULL DEFAULT 0,
-    WeekDay int NOT NULL DEFAULT 0, WeekDayStart int NOT NULL DEFAULT 0, WeekDayFinish int NOT NULL DEFAULT 0);
+    Month int, MonthStart int, MonthFinish int,
+    MonthDay int, MonthDayStart int, MonthDayFinish int,
+    WeekDay int, WeekDayStart int, WeekDayFinish int);
 CREATE TABLE CAMPANYA (IDCAMPANYA bigint PRIMARY KEY, IdSchedule bigint);
 CREATE TABLE document (document_id bigint PRIMARY KEY, createdon timestamp, modifiedon timestamp,
     mimetype varchar(50), subject varchar(255));

@@ -41,11 +41,12 @@ namespace WelnoVia.DataBase.EvolutionDb
 
                     // Only the first value of each repeated key is kept, and the query is rebuilt
                     // from this map. A repeated parameter therefore appears once in the masked
-                    // address.
-                    Dictionary<string, string> entries = new Dictionary<string, string>();
+                    // address. Keys are compared without case, as ParseURL reads them; a
+                    // parameter without a value (a null key) is left out.
+                    Dictionary<string, string> entries = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     foreach (var key in qs)
                     {
-                        if (!entries.ContainsKey(key.ToString()))
+                        if (key != null && !entries.ContainsKey(key.ToString()))
                         {
                             entries.Add(key.ToString(), qs.Get(key.ToString()));
                         }
@@ -567,6 +568,8 @@ namespace WelnoVia.DataBase.EvolutionDb
             }
             catch (Exception ex)
             {
+                zaltevanTracer.Error(string.Format("[{0}] Error al leer las propiedades del DBRConnector [ IdDBRConnector:{1}, Error:{2} ]",
+                                              System.Threading.Thread.CurrentThread.ManagedThreadId, IdDBRConnector, ex.Message), "DBRConnector");
             }
             finally
             {
@@ -952,7 +955,8 @@ namespace WelnoVia.DataBase.EvolutionDb
             }
             catch (Exception ex)
             {
-
+                zaltevanTracer.Error(string.Format("[{0}] Error al guardar la propiedad del DBRConnector [ IdDBRConnector:{1}, Key:{2}, Error:{3} ]",
+                                              System.Threading.Thread.CurrentThread.ManagedThreadId, IdDBRConnector, sKey, ex.Message), "DBRConnector");
             }
 
             return false;

@@ -131,12 +131,13 @@ namespace WelnoVia.DataBase.EvolutionDb
 
                         using (OdbcCommand cmd = new OdbcCommand(string.Format(" INSERT INTO {0}[tbScheduleConditions] (idScheduleCondition, idSchedule, Type, DateStart, DateFinish, TimeStart, TimeFinish, "
                         + " Month, MonthStart, MonthFinish, MonthDay, MonthDayStart, MonthDayFinish, WeekDay, WeekDayStart, WeekDayFinish) VALUES ( {1}, {2}, '{3}', {4}, {5}, {6}, {7}, "
-                        + " '{8}', '{9}', '{10}', '{11}', '{12}', '{13}', '{14}', '{15}', '{16}' )", sOwner, lContact, IdSchedule, Type.ValueToInt32(),
+                        + " {8}, {9}, {10}, {11}, {12}, {13}, {14}, {15}, {16} )", sOwner, lContact, IdSchedule, Type.ValueToInt32(),
                         (DateStart == null ? "NULL" : "'" + DateStart.Value.ToString(EDateFormat.IsoDateTime) + "'"),
                         (DateFinish == null ? "NULL" : "'" + DateFinish.Value.ToString(EDateFormat.IsoDateTime) + "'"),
                         (TimeStart == null ? "NULL" : "'" + TSTime.ToString(EDateFormat.IsoDateTime) + "'"),
                         (TimeFinish == null ? "NULL" : "'" + TFTime.ToString(EDateFormat.IsoDateTime) + "'"),
-                        Month, MonthStart, MonthFinish, MonthDay, MonthDayStart, MonthDayFinish, WeekDay, WeekDayStart, WeekDayFinish
+                        SqlInt(Month), SqlInt(MonthStart), SqlInt(MonthFinish), SqlInt(MonthDay), SqlInt(MonthDayStart), SqlInt(MonthDayFinish),
+                        SqlInt(WeekDay), SqlInt(WeekDayStart), SqlInt(WeekDayFinish)
                         ), conn))
                         {
                             cmd.ExecuteNonQuery();
@@ -188,14 +189,15 @@ namespace WelnoVia.DataBase.EvolutionDb
                     // The row is chosen by the IdScheduleCondition property, not by any argument.
                     // An instance built with id 0 therefore updates nothing and reports an error.
                     using (OdbcCommand cmd = new OdbcCommand(string.Format("UPDATE {0}tbScheduleConditions SET Type={1}, DateStart={2}, DateFinish={3}, TimeStart={4}, "
-                    + "TimeFinish={5}, Month='{6}', MonthStart='{7}', MonthFinish='{8}', MonthDay='{9}', MonthDayStart='{10}', "
-                    + "MonthDayFinish='{11}', WeekDay='{12}', WeekDayStart='{13}', WeekDayFinish='{14}' where idScheduleCondition={15}"
+                    + "TimeFinish={5}, Month={6}, MonthStart={7}, MonthFinish={8}, MonthDay={9}, MonthDayStart={10}, "
+                    + "MonthDayFinish={11}, WeekDay={12}, WeekDayStart={13}, WeekDayFinish={14} where idScheduleCondition={15}"
                     , sOwner, Type.ValueToInt32(),
                     (DateStart.HasValue && DateStart != DateTime.MinValue ? "'" + DateStart.Value.ToString(EDateFormat.IsoDateTime) + "'" : "NULL"),
                     (DateFinish.HasValue && DateFinish != DateTime.MinValue ? "'" + DateFinish.Value.ToString(EDateFormat.IsoDateTime) + "'" : "NULL"),
                     (TimeStart.HasValue && TimeStart != DateTime.MinValue ? "'" + TSTime.ToString(EDateFormat.IsoDateTime) + "'" : "NULL"),
                     (TimeFinish.HasValue && TimeFinish != DateTime.MinValue ? "'" + TFTime.ToString(EDateFormat.IsoDateTime) + "'" : "NULL"),
-                    Month, MonthStart, MonthFinish, MonthDay, MonthDayStart, MonthDayFinish, WeekDay, WeekDayStart, WeekDayFinish, IdScheduleCondition
+                    SqlInt(Month), SqlInt(MonthStart), SqlInt(MonthFinish), SqlInt(MonthDay), SqlInt(MonthDayStart), SqlInt(MonthDayFinish),
+                    SqlInt(WeekDay), SqlInt(WeekDayStart), SqlInt(WeekDayFinish), IdScheduleCondition
                     ), conn))
                     {
                         int iResult = cmd.ExecuteNonQuery();
@@ -279,17 +281,29 @@ namespace WelnoVia.DataBase.EvolutionDb
             TimeStart = (row["TimeStart"] == System.DBNull.Value || Convert.ToDateTime(row["TimeStart"]) < DateFiltroMinimo ? DateTime.MinValue : Convert.ToDateTime(row["TimeStart"]));
             TimeFinish = (row["TimeFinish"] == System.DBNull.Value || Convert.ToDateTime(row["TimeFinish"]) < DateFiltroMinimo ? DateTime.MinValue : Convert.ToDateTime(row["TimeFinish"]));
 
-            // Convert.ToInt32 of DBNull gives 0, so null columns become 0, not null. Weekday 0 is
-            // then read as Sunday.
-            Month = Convert.ToInt32(row["Month"]);
-            MonthStart = Convert.ToInt32(row["MonthStart"]);
-            MonthFinish = Convert.ToInt32(row["MonthFinish"]);
-            MonthDay = Convert.ToInt32(row["MonthDay"]);
-            MonthDayStart = Convert.ToInt32(row["MonthDayStart"]);
-            MonthDayFinish = Convert.ToInt32(row["MonthDayFinish"]);
-            WeekDay = (DayOfWeek)Convert.ToInt32(row["WeekDay"]);
-            WeekDayStart = (DayOfWeek)Convert.ToInt32(row["WeekDayStart"]);
-            WeekDayFinish = (DayOfWeek)Convert.ToInt32(row["WeekDayFinish"]);
+            // Null columns stay null.
+            Month = ToInt32(row["Month"]);
+            MonthStart = ToInt32(row["MonthStart"]);
+            MonthFinish = ToInt32(row["MonthFinish"]);
+            MonthDay = ToInt32(row["MonthDay"]);
+            MonthDayStart = ToInt32(row["MonthDayStart"]);
+            MonthDayFinish = ToInt32(row["MonthDayFinish"]);
+            WeekDay = (DayOfWeek?)ToInt32(row["WeekDay"]);
+            WeekDayStart = (DayOfWeek?)ToInt32(row["WeekDayStart"]);
+            WeekDayFinish = (DayOfWeek?)ToInt32(row["WeekDayFinish"]);
+        }
+
+        private static Int32? ToInt32(object value)
+        {
+            return value == System.DBNull.Value ? (Int32?)null : Convert.ToInt32(value);
+        }
+
+        /// <summary>
+        /// The value as SQL text: the number, or NULL.
+        /// </summary>
+        private static string SqlInt(Int32? value)
+        {
+            return value.HasValue ? value.Value.ToString() : "NULL";
         }
 
         #endregion
