@@ -1,5 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using WelnoVia.ZALTEVAN.Ami;
 using Xunit;
 
@@ -26,6 +31,23 @@ namespace WelnoVia.Tests
                     Assert.StartsWith("No such command", client.ExecuteCLI("core show nothing").Single());
                 }
             }
+
+            // A server that closes the connection after the login request: the client fails instead of spinning.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient peer = listener.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(peer.GetStream());
+                    byte[] banner = Encoding.ASCII.GetBytes("Asterisk Call Manager/5.0.1\r\n");
+                    peer.GetStream().Write(banner, 0, banner.Length);
+                    while (reader.ReadLine() != "") { }
+                }
+            });
+            Task login = Task.Run(() => new AmiClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "manager", "s3cret", 5000));
+            Assert.IsType<IOException>(Assert.Throws<AggregateException>(() => login.Wait(10000)).InnerException);
+            listener.Stop();
         }
 
         [Fact]

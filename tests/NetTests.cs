@@ -34,6 +34,7 @@ namespace WelnoVia.Tests
                     m_sCC = "cc@example.com", m_sCCO = "bcc@example.com", m_sSubject = "Plain", m_sContent = "Hello there", m_bIsBodyHtml = false,
                 };
                 Assert.True(mail.SendMail());
+                Assert.DoesNotContain("s3cret", Assert.Throws<ArgumentException>(() => new zaltevanSmtp("", "user", "s3cret")).Message);
                 string text = Mails(smtp).Single();
                 Assert.Contains("Subject: Plain", text);
                 Assert.Contains("Hello there", text);
@@ -74,9 +75,13 @@ namespace WelnoVia.Tests
             using (var gateway = Host.Stub("MM7Gateway", "{port} vasp secret"))
             {
                 string url = "http://127.0.0.1:" + gateway.Port + "/mm7";
-                var sms = new zaltevanSMS(url, "vasp", "secret", "VASP1", "VAS1", "clientpass", "22333") { m_sNDestino = "600111222", m_sMensaje = "Cita a las 9 & 10" };
+                var sms = new zaltevanSMS(url, "vasp", "secret", "VASP1", "VAS1", "clientpass", "22333") { m_sNDestino = "600111222 & 600333444", m_sMensaje = "Cita a las 9 & 10" };
                 Assert.Equal(1000, sms.SendSMS());
-                Assert.True(gateway.Said("SubmitReq VASPID=VASP1 VASID=VAS1 ShortCode=22333 To=600111222 Text=Cita a las 9 & 10"));
+                Assert.True(gateway.Said("SubmitReq VASPID=VASP1 VASID=VAS1 ShortCode=22333 To=600111222 & 600333444 Text=Cita a las 9 & 10"));
+                Assert.DoesNotContain("secret", sms.ToString());
+                string error = Assert.Throws<ArgumentException>(() => new zaltevanSMS("", "vasp", "secret", "VASP1", "VAS1", "clientpass", "22333")).Message;
+                Assert.DoesNotContain("secret", error);
+                Assert.DoesNotContain("clientpass", error);
 
                 var refused = new zaltevanSMS(url, "vasp", "wrong", "VASP1", "VAS1", "clientpass", "22333") { m_sNDestino = "600111222", m_sMensaje = "x" };
                 Assert.Equal(4001, refused.SendSMS());

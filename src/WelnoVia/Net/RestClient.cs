@@ -150,7 +150,7 @@ namespace WelnoVia.Net
   {
    // The user name and password are percent-encoded so characters like ':' or '@' do not break the
    // userinfo part of the URI.
-   _uriBuilder.UserName = Uri.EscapeDataString(userName).Replace("%20", "+"); ;
+   _uriBuilder.UserName = Uri.EscapeDataString(userName); ;
    return this;
   }
 
@@ -161,7 +161,7 @@ namespace WelnoVia.Net
   /// <returns>Devuelve this para permitir el encadenamiento.</returns>
   public RestClient Password(string password)
   {
-   _uriBuilder.Password = Uri.EscapeDataString(password).Replace("%20", "+");
+   _uriBuilder.Password = Uri.EscapeDataString(password);
    return this;
   }
 
@@ -396,10 +396,13 @@ namespace WelnoVia.Net
     RemoteCertificateValidationCallback callback = (sender, certificate, chain, errors) =>
     {
      RemoteCertificateValidationCallback specificCallback;
-     // The lookup is done without taking _xlock, even though the constructor and Dispose change
-     // the dictionary under the lock.
-     if (!_callbacks.TryGetValue(sender, out specificCallback) ||
-          specificCallback == null)
+     bool found;
+     // The lookup takes _xlock, as the constructor and Dispose change the dictionary under it.
+     lock (_xlock)
+     {
+      found = _callbacks.TryGetValue(sender, out specificCallback);
+     }
+     if (!found || specificCallback == null)
      {
       return originalCallback == null ?
               errors == SslPolicyErrors.None :

@@ -96,7 +96,7 @@ namespace WelnoVia.Net
     throw new ArgumentNullException();
 
    if (sURL=="" || sUsuario=="" || sPassword=="" || sVASPID=="" || sVASID=="" || sPASSCLIENTE=="" || sShortCode=="")
-    throw new ArgumentException(String.Format("zaltevanSMS - zaltevanSMS({0},{1},{2},{3},{4},{5},{6})",sURL,sUsuario,sPassword,sVASPID,sVASID,sPASSCLIENTE,sShortCode));
+    throw new ArgumentException(String.Format("zaltevanSMS - zaltevanSMS({0},{1},****,{2},{3},****,{4})",sURL,sUsuario,sVASPID,sVASID,sShortCode));
 
    // The envelope head and tail are built once here; SendSMS inserts the header, body, recipients
    // and extra data between them on every call.
@@ -110,7 +110,7 @@ namespace WelnoVia.Net
 
   public override string ToString()
   {
-   return String.Format("SMS sURL = {0} : sUsuario = {1} : sPassword = {2}", m_sURL, m_sUsuario, m_sPassword);
+   return String.Format("SMS sURL = {0} : sUsuario = {1} : sPassword = ****", m_sURL, m_sUsuario);
   }
 
   public int SendSMS()
@@ -138,8 +138,8 @@ namespace WelnoVia.Net
    sBody += "<SubmitReq xmlns=\"http://www.3gpp.org/ftp/Specs/archive/23_series/23.140/schema/REL-5-MM7-1-2\"\n xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"\n xsi:schemaLocation=\"http://www.3gpp.org/ftp/Specs/archive/23_series/23.140/schema/REL-5-MM7-1-2 mm7-extended.xsd\">\n";
    sBody+="<MM7Version>5.3.0</MM7Version>\n";
    sBody+="<SenderIdentification>\n";
-   // Sender fields, the destination number and the password are inserted without escaping; only
-   // the message text below is encoded.
+   // Sender fields and the password are inserted without escaping; the destination number and the
+   // message text below are encoded.
    sBody+="<VASPID>" + m_sVASPID + "</VASPID>\n" ;
    sBody+="<VASID>" + m_sVASID + "</VASID>\n";
    sBody+="<Password>" + m_sPASSCLIENTE + "</Password>\n" ;
@@ -150,7 +150,7 @@ namespace WelnoVia.Net
 
    sRecipients = "<Recipients>\n";
    sRecipients+="<To>\n";
-   sRecipients+="<Number>" + m_sNDestino + "</Number>\n";
+   sRecipients+="<Number>" + HttpUtility.HtmlEncode(m_sNDestino) + "</Number>\n";
    sRecipients+="</To>\n";
    sRecipients+="</Recipients>\n";
 
@@ -188,9 +188,8 @@ namespace WelnoVia.Net
    // bytes per character.
    objHttpWebRequest.ContentLength = bin.Length;
 
-   oStream = objHttpWebRequest.GetRequestStream();
-   oStream.Write(bin,0,bin.Length);
-   oStream.Close();
+   using (oStream = objHttpWebRequest.GetRequestStream())
+    oStream.Write(bin,0,bin.Length);
 
    Debug("Enviada petición a la pasarela SMS.");
 

@@ -133,7 +133,7 @@ namespace WelnoVia.Net
     throw new ArgumentNullException();
 
    if (szHostName=="")
-    throw new ArgumentException("zaltevanSmtp - zaltevanSmtp("+szHostName+", "+szLogin+", "+szPassword+")","szHostName");
+    throw new ArgumentException("zaltevanSmtp - zaltevanSmtp("+szHostName+", "+szLogin+", ****)","szHostName");
 
    m_sHostName=szHostName;
    m_sLogin=szLogin;

@@ -109,6 +109,7 @@ namespace WelnoVia.ZALTEVAN.Ami
             catch (Exception ex)
             {
                 zaltevanTracer.Error($"Se ha generado una excepción al iniciar la conexión con AMI: {ex.Message}");
+                client?.Close();
                 throw;
             }
         }
@@ -180,8 +181,8 @@ namespace WelnoVia.ZALTEVAN.Ami
 
             do
             {
-                // A closed stream returns null, which is treated as an empty line.
-                line = reader.ReadLine() ?? string.Empty;
+                // A closed stream returns null, which ends the wait with an error.
+                line = reader.ReadLine() ?? throw new IOException("Conexión AMI cerrada");
                 if (line.StartsWith(@"Response: Error", StringComparison.OrdinalIgnoreCase))
                     isbad = true;
                 else
@@ -190,7 +191,7 @@ namespace WelnoVia.ZALTEVAN.Ami
             // The rest of the reply, up to the blank line that ends it, is read too.
             while (!line.Equals(string.Empty))
             {
-                line = reader.ReadLine() ?? string.Empty;
+                line = reader.ReadLine() ?? throw new IOException("Conexión AMI cerrada");
                 msg.AppendLine(line);
             }
 
@@ -214,7 +215,7 @@ namespace WelnoVia.ZALTEVAN.Ami
 
             do
             {
-                line = reader.ReadLine() ?? string.Empty;
+                line = reader.ReadLine() ?? throw new IOException("Conexión AMI cerrada");
                 if (!string.IsNullOrWhiteSpace(line))
                     msg.AppendLine(line);
             } while ((msg.Length <= 0) || !line.Equals(string.Empty));
@@ -340,7 +341,7 @@ namespace WelnoVia.ZALTEVAN.Ami
             if (!msgFind.Success)
                 throw new Exception($"Error AMI: {response}");
 
-            var lines = response.Split('\n').ToList();
+            var lines = response.TrimEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToList();
 
             //la salida de lines[0] ,lines[1]  son respuesta de ami y la ultima linea es --END COMMAND--
             if (lines.Count>=3)
