@@ -86,7 +86,7 @@ namespace WelnoVia.Tests
             Assert.Equal(first, selected[0].idTransaccion);
             Assert.True(selected[0].bAutoAnswer);
             Assert.NotEqual(-1, misc.NotifyRouteFail(first, "NOANSWER"));
-            Assert.NotEqual(-1, misc.RouterCloseTransaction(first, 12, 0, 0, "", 0, out code, out cause));
+            Assert.NotEqual(-1, misc.RouterCloseTransaction(first, 12, 0, 0, "9:00 & 18:00", 0, out code, out cause));
             Assert.True(SpinWait.SpinUntil(() => { lock (ended) return ended.Count == 1; }, 5000));
             Assert.Equal(first, ended[0].idTransaccion);
             Assert.Equal("12", ended[0].sCodigoCausa);

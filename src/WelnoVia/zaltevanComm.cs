@@ -189,6 +189,7 @@ namespace WelnoVia
                     // lock again. That works because Monitor locks are re-entrant on the same
                     // thread.
                     CleanConnection(ex.ToString());
+                    socTCP?.Close();
                     throw new zaltevanException("zaltevanComm - Start()", ex);
                 }
             }
@@ -200,12 +201,13 @@ namespace WelnoVia
         /// </summary>
         public void Stop()
         {
-            // The flag is read before the lock. This decides whether OnCleanConnection is raised
-            // at the end, even after the flag has been cleared inside the lock.
-            bool sendCleanConnection = m_bConnectionStarted;
+            // The flag is read under the lock, so a CleanConnection of the listener that ran first
+            // is not followed by a second close and OnCleanConnection here.
+            bool sendCleanConnection;
 
             lock (xConnectionLock)
             {
+                sendCleanConnection = m_bConnectionStarted;
                 if (sendCleanConnection)
                 {
                     try
@@ -610,13 +612,14 @@ namespace WelnoVia
                             string sTemp = sb.ToString();
                             // The text is cut from the first "<Response", so the XML declaration
                             // and stream header that come before the first reply are dropped. Only
-                            // the first child node is passed on, and any nodes after it are lost.
+                            // the first child node is passed on, and any nodes after it are lost; a
+                            // Response without one is ignored.
                             XElement elem = XElement.Load(XmlReader.Create(new StringReader(sTemp.Substring(sTemp.IndexOf("<Response"))), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
                             long lInvokeID = Convert.ToInt64(elem.Attribute("invokeID").Value);
-                            string sResponse = elem.FirstNode.ToString();
+                            string sResponse = elem.FirstNode?.ToString();
                             Debug(String.Format("[IN] Response[{0}]:{1}", lInvokeID, sResponse));
 
-                            if (dicRequests.ContainsKey(lInvokeID))
+                            if (sResponse != null && dicRequests.ContainsKey(lInvokeID))
                             {
                                 ProcessResponse(lInvokeID, sResponse);
                             }
@@ -627,11 +630,14 @@ namespace WelnoVia
                         {
                             string sTemp = sb.ToString();
                             XElement elem = XElement.Load(XmlReader.Create(new StringReader(sTemp.Substring(sTemp.IndexOf("<Event"))), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
-                            string sResponse = elem.FirstNode.ToString();
+                            string sResponse = elem.FirstNode?.ToString();
 
                             Debug(String.Format("[IN] Event:{0}", sResponse));
 
-                            ProcessEvent(sResponse);
+                            if (sResponse != null)
+                            {
+                                ProcessEvent(sResponse);
+                            }
                             
                             sb.Clear();
                         }
@@ -713,9 +719,10 @@ namespace WelnoVia
         protected virtual void ProcessResponse(long nInvokeId, string sElement)
         {
             //Añadimos la respuesta a la dicionario de respuestas
-            if (dicRequests.ContainsKey(nInvokeId))
+            RequestSyncObj request;
+            if (dicRequests.TryGetValue(nInvokeId, out request))
             {
-                dicRequests[nInvokeId].SetResponse(sElement);
+                request.SetResponse(sElement);
             }
         }
         #endregion

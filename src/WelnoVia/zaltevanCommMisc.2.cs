@@ -725,9 +725,9 @@ namespace WelnoVia
         /// </summary>
         private string XmlRouterCloseTransactionRequest(long nInvokeId, long idTransaccion, long idFinal, long quota, long interval, string scheduleon, long exitCode)
         {
-            // Scheduleon is inserted as given. Every other value in this request is numeric.
+            // Scheduleon is XML-encoded. Every other value in this request is numeric.
             string sXML = string.Format("<Request invokeID=\"{0}\"><RouterCloseTransaction><IdTransaccion>{1}</IdTransaccion><IdFinal>{2}</IdFinal><Quota>{3}</Quota><Interval>{4}</Interval><Scheduleon>{5}</Scheduleon><ExitCode>{6}</ExitCode>" +
-                "</RouterCloseTransaction></Request>", nInvokeId, idTransaccion, idFinal, quota, interval, scheduleon, exitCode);
+                "</RouterCloseTransaction></Request>", nInvokeId, idTransaccion, idFinal, quota, interval, scheduleon.XmlEncode(), exitCode);
             return sXML;
         }
 

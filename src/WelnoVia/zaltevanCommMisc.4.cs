@@ -156,10 +156,8 @@ namespace WelnoVia
                     xData.NumTimeSlots = Convert.ToInt32((xml.Descendants().FirstOrDefault(c => c.Name == "NumTimeSlots") ?? new XElement("NumTimeSlots", -1)).Value);
                     xData.MaxTimeSlots = Convert.ToInt32((xml.Descendants().FirstOrDefault(c => c.Name == "MaxTimeSlots") ?? new XElement("MaxTimeSlots", -1)).Value);
 
-                    // Unlike the scalar fields, ListaTimeSlot has no fallback. If it is absent,
-                    // FirstOrDefault returns null and the Descendants call throws instead of
-                    // returning false.
-                    IEnumerable<XElement> xtim = xml.Descendants().FirstOrDefault(c => c.Name == "ListaTimeSlot").Descendants("T");
+                    // An absent ListaTimeSlot reads as an empty list.
+                    IEnumerable<XElement> xtim = (xml.Descendants().FirstOrDefault(c => c.Name == "ListaTimeSlot") ?? new XElement("ListaTimeSlot")).Descendants("T");
                     foreach (XElement xsrc in xtim)
                     {
                         // Descendants("T") already filters by name, so this check always passes.
@@ -216,9 +214,8 @@ namespace WelnoVia
                     xData.NumTimeSlots = Convert.ToInt32((xml.Descendants().FirstOrDefault(c => c.Name == "NumTimeSlots") ?? new XElement("NumTimeSlots", -1)).Value);
                     xData.MaxTimeSlots = Convert.ToInt32((xml.Descendants().FirstOrDefault(c => c.Name == "MaxTimeSlots") ?? new XElement("MaxTimeSlots", -1)).Value);
 
-                    // If ListaTimeSlot is missing, this throws the same way as in the queue
-                    // history parser.
-                    IEnumerable<XElement> xtim = xml.Descendants().FirstOrDefault(c => c.Name == "ListaTimeSlot").Descendants("T");
+                    // An absent ListaTimeSlot reads as an empty list, as in the queue history parser.
+                    IEnumerable<XElement> xtim = (xml.Descendants().FirstOrDefault(c => c.Name == "ListaTimeSlot") ?? new XElement("ListaTimeSlot")).Descendants("T");
                     foreach (XElement xsrc in xtim)
                     {
                         if (xsrc.Name == "T")

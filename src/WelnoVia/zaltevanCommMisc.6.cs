@@ -326,7 +326,7 @@ namespace WelnoVia
                     // Descendants("IdTicket") already matches the name at any depth, so the name
                     // check inside the loop always passes. Each IdTicket must hold an integer, or
                     // Convert.ToInt64 throws.
-                    IEnumerable<XElement> listaTickets = (xml.Descendants().FirstOrDefault(c => c.Name == "ListaTickets")).Descendants("IdTicket");
+                    IEnumerable<XElement> listaTickets = (xml.Descendants().FirstOrDefault(c => c.Name == "ListaTickets") ?? new XElement("ListaTickets")).Descendants("IdTicket");
 
                     foreach (XElement el in listaTickets)
                     {

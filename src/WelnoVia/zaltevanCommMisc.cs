@@ -285,7 +285,7 @@ namespace WelnoVia
                 // that text stays in sCausa and explains the -1 return. A parsed response
                 // overwrites it.
                 sCausa = "Se ha producido un timeout de comunicaciones esperando la respuesta EvoServer.";
-                string sRetX = SendRequestAndWait(invokeId, XmlQueueDocumentRequest(invokeId, idCampanya, idAgente, dicSkillSet, nHandicap, nPrioridad, dicDataRecord, idSujeto, sFrom, sTo, idDocument, nChannel, sSubject, level), null);
+                string sRetX = SendRequestAndWait(invokeId, XmlQueueDocumentRequest(invokeId, idCampanya, idAgente, dicSkillSet, nHandicap, nPrioridad, dicDataRecord, idSujeto, sFrom, sTo, idDocument, nChannel, sSubject, level), oPreResponseDataObj);
                 if (sRetX != string.Empty)
                 {
                     idTransaccion = XmlQueueDocumentResponse(invokeId, GetXElement(sRetX), out sCodigoCausa, out sCausa);
