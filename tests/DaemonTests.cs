@@ -44,7 +44,7 @@ namespace WelnoVia.Tests
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                 };
-                start.EnvironmentVariables["LANG"] = "C";
+                start.EnvironmentVariables["LANG"] = "en_US.UTF-8";
                 using (Process daemon = Process.Start(start))
                 {
                     try
@@ -59,6 +59,7 @@ namespace WelnoVia.Tests
                             && m.Contains("Total Mails Enviados:2."));
                         Assert.True(sql.Said("sp_ActualizaMessage IdEnvioMensaje=3 estado=0 intentos=1"));
                         Assert.True(sql.Said("sp_FinalizaLogMasivo idLog=1 eliminados=2"));
+                        Assert.True(sql.Said("sp_MantinenceMailSMS"));
                     }
                     finally
                     {

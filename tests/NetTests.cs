@@ -144,6 +144,14 @@ namespace WelnoVia.Tests
             Assert.Equal("<b>html</b>", new StreamReader(copy.AlternateViews.Single().ContentStream).ReadToEnd());
             Assert.Equal("data.txt", copy.Attachments.Single().Name);
             Assert.Equal("data", new StreamReader(copy.Attachments.Single().ContentStream).ReadToEnd());
+
+            Assert.Null(SerializableMailMessage.GetSerializableMailMessage(new SerializableMailMessage(new MailMessage()).GetByteArray()).GetMailMessage().From);
+            Assert.ThrowsAny<Exception>(() => new SerializableMailMessage(null).GetMailMessage());
+            using (var other = new MemoryStream())
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(other, new System.Collections.ArrayList { "x" });
+                Assert.Throws<System.Runtime.Serialization.SerializationException>(() => SerializableMailMessage.GetSerializableMailMessage(other.ToArray()));
+            }
         }
 
         [Fact]
@@ -163,6 +171,14 @@ namespace WelnoVia.Tests
                 Assert.True(reader.Wait(2000) && reader.Result);
                 Assert.Equal("urgent", first);
                 Assert.False(queue.WaitMessage(50, out first));
+
+                // An infinite wait woken by a stale signal goes on waiting.
+                queue.QueueMessage("a"); queue.QueueMessage("b");
+                queue.WaitMessage(); queue.WaitMessage();
+                var infinite = Task.Run(() => queue.WaitMessage(Timeout.Infinite, out first) ? first : null);
+                Thread.Sleep(200);
+                queue.QueueMessage("c");
+                Assert.Equal("c", infinite.Result);
             }
         }
 

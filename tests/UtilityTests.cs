@@ -107,6 +107,8 @@ namespace WelnoVia.Tests
             Assert.Contains("<a href='http://example.com/x'>http://example.com/x</a>", html);
             Assert.Contains("<a href=\"https://example.com/d\">docs</a> bad", html);
             Assert.Equal(2, html.Split(new[] { "<p>" }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("<a href='http://a.com/x'>http://a.com/x</a><br />\r\n<a href='http://a.com/x'>http://a.com/x</a>",
+                ("http://a.com/x" + Environment.NewLine + "http://a.com/x").ToHtml());
             Assert.Equal(new[] { "a:1", "b:2" }, "{\"a\":\"1\",\"b\":\"2\"}".SplitJson());
             Assert.Equal(42, "42".Get<int>());
             Assert.Null(((string)null).Get<int?>());
@@ -172,6 +174,12 @@ namespace WelnoVia.Tests
             System.Threading.Thread.Sleep(80);
             timedSquare(2);
             Assert.Equal(before + 2, calls);
+
+            // A function that throws is called again, not remembered as its default.
+            Func<int> failsFirst = () => { if (++calls == before + 3) throw new InvalidOperationException(); return calls; };
+            Func<int> memo = failsFirst.Memoize();
+            Assert.Throws<InvalidOperationException>(() => memo());
+            Assert.Equal(before + 4, memo());
         }
     }
 }

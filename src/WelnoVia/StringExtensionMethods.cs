@@ -232,9 +232,10 @@ namespace WelnoVia
 			// Encoding must come before any markup is added. Otherwise the <br /> and <a> tags
 			// inserted below would be escaped too.
 			s = s.HtmlEncode();
-			// Each remaining line break becomes "<br />" followed by a CRLF.
+			// Links are found before each remaining line break becomes "<br />" followed by a CRLF,
+			// so no break tag ends up inside a link.
+			s = Linkify(s, nofollow);
 			s = s.Replace(Environment.NewLine, "<br />\r\n");
-			s = Linkify(s);
 			EncodeLinks(s, sb, nofollow);
 
 			sb.AppendLine("\r\n</p>");
@@ -245,23 +246,16 @@ namespace WelnoVia
 		/// </summary>
 		/// <param name="searchText"></param>
 		/// <returns></returns>
-		private static string Linkify(string searchText)
+		private static string Linkify(string searchText, bool nofollow)
 		{
 			Regex regex = new Regex(@"\b(((\S+)?)(@|mailto\:|(news|(ht|f)tp(s?))\://)\S+)\b", RegexOptions.IgnoreCase);
 
 			// The text is already encoded here. Turning &nbsp; into a space lets \S+ stop at it.
 			searchText = searchText.Replace("&nbsp;", " ");
 
-			var matches = regex.Matches(searchText);
-
-			foreach (Match match in matches)
-			{
-				if (match.Value.StartsWith("http"))
-				{
-					searchText = searchText.Replace(match.Value, "<a href='" + match.Value + "'>" + match.Value + "</a>");
-				}
-			}
-			return searchText;
+			// Each match is replaced once, where it stands.
+			return regex.Replace(searchText, match => match.Value.StartsWith("http")
+				? "<a href='" + match.Value + "'" + (nofollow ? " rel='nofollow'" : "") + ">" + match.Value + "</a>" : match.Value);
 		}
 
 		/// <summary>

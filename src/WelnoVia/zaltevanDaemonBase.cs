@@ -15,6 +15,8 @@ namespace WelnoVia
 	public abstract class zaltevanDaemonBase : ServiceBase
 	{
 		private System.Timers.Timer tmCiclo;
+		// Set by OnStop and OnPause, cleared by OnContinue: a cycle then ending leaves the timer off.
+		private volatile bool m_bDetenido;
 
 		// Parámetros utilizados para asentar información diversa por mail
 		private string		_szSubjectMailAdmin;
@@ -147,7 +149,7 @@ namespace WelnoVia
 			m_zaltevanBase.Info(string.Format("Iniciado ciclo de {0}.", this.ServiceName));
 
 			// The timer is disabled while a cycle runs so cycles never overlap, and the finally
-			// block re-enables it even after an exception.
+			// block re-enables it even after an exception, unless the service was stopped or paused.
 			tmCiclo.Enabled = false;
 
 			try
@@ -186,7 +188,11 @@ namespace WelnoVia
 			{
 				m_zaltevanBase.Info(string.Format("Finalizado ciclo de {0}.", this.ServiceName));
 
-				tmCiclo.Enabled = true;
+				// A stop or pause during the cycle keeps the timer off.
+				lock (tmCiclo)
+				{
+					tmCiclo.Enabled = !m_bDetenido;
+				}
 			}
 		}
 
@@ -326,9 +332,9 @@ namespace WelnoVia
 					if(szMaintenanceTime != "")
 					{
 						TimeSpan tsMaintenanceTime	 = TimeSpan.Parse(szMaintenanceTime);
-						// The current time is rounded to minutes through the short time string, so
+						// The current time is rounded to minutes through its HH:mm text, so
 						// with a MaintenanceTime of 03:00 it becomes due from 03:00 onward.
-						TimeSpan tsCurrentTimeTime	 = TimeSpan.Parse(DateTime.Now.ToShortTimeString());
+						TimeSpan tsCurrentTimeTime	 = TimeSpan.Parse(DateTime.Now.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture));
 						if(TimeSpan.Compare(tsMaintenanceTime, tsCurrentTimeTime) <= 0)
 							bRet = true;
 					}
@@ -355,7 +361,11 @@ namespace WelnoVia
 		protected override void OnStop()
 		{
 			// The timer is stopped first so no new cycle starts while shared objects are disposed.
-			tmCiclo.Enabled = false;
+			lock (tmCiclo)
+			{
+				m_bDetenido = true;
+				tmCiclo.Enabled = false;
+			}
 
 			try{EventLog.WriteEntry(string.Format("OnStop[{0}]", this.ServiceName), System.Diagnostics.EventLogEntryType.Information);}
 			catch(System.ComponentModel.Win32Exception){}
@@ -383,7 +393,11 @@ namespace WelnoVia
 
 		protected override void OnPause()
 		{
-			tmCiclo.Enabled = false;
+			lock (tmCiclo)
+			{
+				m_bDetenido = true;
+				tmCiclo.Enabled = false;
+			}
 
 			try{EventLog.WriteEntry(string.Format("OnPause[{0}]", this.ServiceName), System.Diagnostics.EventLogEntryType.Information);}
 			catch(System.ComponentModel.Win32Exception){}
@@ -394,6 +408,7 @@ namespace WelnoVia
 
 		protected override void OnContinue() 
 		{
+			m_bDetenido = false;
 			tmCiclo.Enabled = true;
 
 			try{EventLog.WriteEntry(string.Format("OnContinue[{0}]", this.ServiceName), System.Diagnostics.EventLogEntryType.Information);}

@@ -76,8 +76,8 @@ namespace WelnoVia
 
                 foreach (string valor in valores)
                 {
-                    // The comparison is case-sensitive, although registry value names are not.
-                    if (valor == key)
+                    // Registry value names are compared without case.
+                    if (string.Equals(valor, key, StringComparison.OrdinalIgnoreCase))
                     {
                         return (true);
                     }
@@ -120,13 +120,12 @@ namespace WelnoVia
             {
                 string valor = getValue(key, predeterminado).ToString();
                 double resultado;
-                // The parse uses the invariant culture, but Convert.ToInt32 below uses the current
-                // culture. A value like "1.5" passes TryParse and then throws in ToInt32, which is
-                // wrapped as zaltevanException.
+                // The parse uses the invariant culture, and the parsed number is what is converted,
+                // so a value like "1.5" gives 2.
                 bool b = double.TryParse(Convert.ToString(valor), System.Globalization.NumberStyles.Any, System.Globalization.NumberFormatInfo.InvariantInfo, out resultado);
                 if (b)
                 {
-                    return Convert.ToInt32(valor);
+                    return Convert.ToInt32(resultado);
                 }
                 return (predeterminado);
             }

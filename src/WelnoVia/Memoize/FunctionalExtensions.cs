@@ -20,10 +20,9 @@ namespace WelnoVia.Memoize
    {
     if (!hasValue)
     {
-     // hasValue is set before f runs, so if f throws, later calls return default(TR) instead of
-     // retrying.
-     hasValue = true;
+     // hasValue is set after f returns, so if f throws, the next call runs f again.
      value = f();
+     hasValue = true;
     }
 
     return value;
@@ -52,11 +51,11 @@ namespace WelnoVia.Memoize
     }
     else
     {
-     hasValue = true;
      // The new expiry is measured from before f runs, so a slow f shortens how long its value
-     // stays cached.
+     // stays cached. If f throws, the next call runs it again.
      valid_until = DateTimeOffset.UtcNow + memory_time_duration;
      value = f();
+     hasValue = true;
      return value;
     }
    };

@@ -33,7 +33,7 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
         {
             if (mailMessage != null)
             {
-                this.From = new SerializableMailAddress(mailMessage.From);
+                this.From = mailMessage.From != null ? new SerializableMailAddress(mailMessage.From) : null;
 
                 this.IsBodyHtml = mailMessage.IsBodyHtml;
                 this.Body = mailMessage.Body;
@@ -132,6 +132,7 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             catch (Exception)
             {
                 mailMessage.Dispose();
+                throw;
             }
             return mailMessage;
         }
@@ -156,11 +157,36 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
 
             using (MemoryStream ms = new MemoryStream(serializedMailMessage))
             {
-                BinaryFormatter bf = new BinaryFormatter();
+                BinaryFormatter bf = new BinaryFormatter { Binder = new MailMessageBinder() };
                 mailMessage = bf.Deserialize(ms) as SerializableMailMessage;
             }
 
             return mailMessage;
+        }
+
+        /// <summary>
+        /// Reads back only the types that GetByteArray writes: the classes of this namespace,
+        /// encodings, enums, strings, primitives, memory streams, and arrays and generic collections of these.
+        /// </summary>
+        private sealed class MailMessageBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !Allowed(type))
+                    throw new System.Runtime.Serialization.SerializationException("Tipo no permitido en un SerializableMailMessage: " + typeName);
+                return type;
+            }
+
+            private static bool Allowed(Type type)
+            {
+                if (type.IsArray)
+                    return Allowed(type.GetElementType());
+                if (type.IsGenericType)
+                    return type.Namespace == "System.Collections.Generic" && type.GetGenericArguments().All(Allowed);
+                return type.Namespace == typeof(SerializableMailMessage).Namespace || type.Namespace == "System.Text"
+                    || type.IsEnum || type.IsPrimitive || type == typeof(string) || type == typeof(MemoryStream);
+            }
         }
 
         public static string GetDateString(DateTime date)

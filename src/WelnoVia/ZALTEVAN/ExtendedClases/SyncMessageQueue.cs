@@ -91,9 +91,9 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             if (m_WaitMessageEvent.WaitOne(timeout))
             {
                 sw.Stop();
-                timeout -= (int)sw.ElapsedMilliseconds;
-                if (timeout < 0)
-                    timeout = 0;
+                // An infinite wait stays infinite.
+                if (timeout != Timeout.Infinite)
+                    timeout = Math.Max(0, timeout - (int)sw.ElapsedMilliseconds);
                 return WaitMessage(timeout, out message);
             }
 
@@ -123,9 +123,9 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             if (nRes == 0)
             {
                 sw.Stop();
-                timeout -= (int)sw.ElapsedMilliseconds;
-                if (timeout < 0)
-                    timeout = 0;
+                // An infinite wait stays infinite.
+                if (timeout != Timeout.Infinite)
+                    timeout = Math.Max(0, timeout - (int)sw.ElapsedMilliseconds);
                 return WaitMessage(timeout, cToken, out message);
             }
             else if (nRes == 1)
