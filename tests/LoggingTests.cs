@@ -165,6 +165,18 @@ namespace WelnoVia.Tests
             Assert.DoesNotContain("not written", text);
             Assert.Contains("Svc[00003]", text);
             Assert.Contains("]>    [c1] written", text);
+
+            // A context of an adapter built with the options callback keeps its level.
+            string optioned = Guid.NewGuid() + ".log";
+            using (var adapter = new EvnoLorLogAdapter(optioned, o => o.LogLevel = (int)eSeveridadTrace.Warning))
+            {
+                IContextLogger context = adapter.CreateContext("Svc", 3, "c1");
+                context.Info("below the level");
+                context.Warning("at the level");
+            }
+            text = File.ReadAllText(Path.Combine(Path.GetDirectoryName(file), optioned));
+            Assert.DoesNotContain("below the level", text);
+            Assert.Contains("at the level", text);
         }
 
         private class LevelSource : IObservable<int>

@@ -123,5 +123,25 @@ namespace WelnoVia.Tests
             Assert.Contains(" 01 ?[000-1] [", text);
             Assert.Contains("wrapped:never thrown", text);
         }
+
+        [Fact]
+        public void TracersOutliveACollectedTracerInstanceAndGapsInTheContainer()
+        {
+            string log = Path.Combine(_dir, "kept.log");
+            zaltevanTracer.addTracer(new zaltevanTracerToFile(log) { m_bAsync = false });
+            for (int i = 0; i < 10; i++) new zaltevanTracer().GetLogger();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            zaltevanTracer.Info("after a collection");
+            zaltevanTracer.removeAllTracers();
+            Assert.Contains("after a collection", File.ReadAllText(log));
+
+            var container = new zaltevanTracerContainer();
+            container[2] = new zaltevanTracerToFile(log) { m_bAsync = false };
+            container.indentAll();
+            Assert.False(container.ValidFileTracer(log));
+            Assert.Equal(3, container.addTracer(new zaltevanTracerToConsole()));
+            container.removeAllTracers();
+        }
     }
 }

@@ -117,7 +117,7 @@ namespace WelnoVia
         public void Warning(Exception ex)
         {
             if (ex != null)
-                Warning(string.Format("[{0}] {1}", System.Threading.Thread.CurrentThread.ManagedThreadId, ex.Message));
+                Warning(ex.Message);
         }
 
         #endregion
@@ -156,11 +156,6 @@ namespace WelnoVia
         /// until removeAllTracers.
         /// </summary>
         public static zaltevanTracerContainer m_xZaltevanTracer = new zaltevanTracerContainer();
-
-        ~zaltevanTracer()
-        {
-            m_xZaltevanTracer.Dispose();
-        }
 
         public static void Debug(string message, string category, int id)
         {

@@ -588,8 +588,8 @@ namespace WelnoVia
                     }
 
                     // The line looks like: <timestamp>Z code category[id] [threadId]> message. The
-                    // timestamp uses local time from DateTime.Now.
-                    WriteLine("<" + DateTime.Now.ToString(_zaltevanTracesConfig.ShowMilliseconds ? "yyyy-MM-ddTHH:mm:ss.fff" : "yyyy-MM-ddTHH:mm:ss") + "Z " + levelStr + " " +
+                    // timestamp is UTC, from DateTime.UtcNow.
+                    WriteLine("<" + DateTime.UtcNow.ToString(_zaltevanTracesConfig.ShowMilliseconds ? "yyyy-MM-ddTHH:mm:ss.fff" : "yyyy-MM-ddTHH:mm:ss") + "Z " + levelStr + " " +
                               category + "[" + szCategory + "] [" + Thread.CurrentThread.ManagedThreadId.ToString() + "]> " + message);
                 }
             }

@@ -56,21 +56,24 @@ namespace WelnoVia
             }
             set
             {
-                // An existing slot is overwritten in place without disposing the tracer it held.
-                if (i < m_aTracers.Count)
+                lock (_syncObj)
                 {
-                    m_aTracers[i] = (zaltevanTracerBase)value;
-                    return;
-                }
+                    // An existing slot is overwritten in place without disposing the tracer it held.
+                    if (i < m_aTracers.Count)
+                    {
+                        m_aTracers[i] = (zaltevanTracerBase)value;
+                        return;
+                    }
 
-                // Pads with null up to index i so the new tracer lands exactly at i. For example,
-                // with Count 2 and i 5, slots 2 to 4 become null and the tracer goes in slot 5.
-                for (Int32 iSuperPlus = m_aTracers.Count; iSuperPlus < i; iSuperPlus++)
-                {
-                    m_aTracers.Add(null);
-                }
+                    // Pads with null up to index i so the new tracer lands exactly at i. For example,
+                    // with Count 2 and i 5, slots 2 to 4 become null and the tracer goes in slot 5.
+                    for (Int32 iSuperPlus = m_aTracers.Count; iSuperPlus < i; iSuperPlus++)
+                    {
+                        m_aTracers.Add(null);
+                    }
 
-                m_aTracers.Add((zaltevanTracerBase)value);
+                    m_aTracers.Add((zaltevanTracerBase)value);
+                }
             }
         }
         #endregion
@@ -110,8 +113,7 @@ namespace WelnoVia
         ///
         ~zaltevanTracerContainer()
         {
-            // A finalizer runs on the finalizer thread. Any exception from Dispose(bool) is
-            // wrapped in zaltevanException and escapes from there.
+            // A finalizer runs on the finalizer thread, where Dispose(bool) throws nothing.
             Dispose(false);
         }
 
@@ -165,7 +167,10 @@ namespace WelnoVia
             }
             catch (Exception ex)
             {
-                throw new zaltevanException("zaltevanTracerContainer() - destructor", ex);
+                if (b)
+                {
+                    throw new zaltevanException("zaltevanTracerContainer() - destructor", ex);
+                }
             }
         }
         #endregion
@@ -322,7 +327,7 @@ namespace WelnoVia
             // comparison is an ordinal, case-sensitive string match.
             for (int j = 0; j < m_aTracers.Count; j++)
             {
-                String name = ((zaltevanTracerBase)m_aTracers[j]).GetType().Name;
+                String name = m_aTracers[j]?.GetType().Name;
                 // Matches on the exact type name, so any other subclass of zaltevanTracerToFile is
                 // not checked.
                 if (name == "zaltevanTracerToFile" ||
@@ -359,8 +364,8 @@ namespace WelnoVia
             {
                 for (int j = 0; j < m_aTracers.Count; j++)
                 {
-                    Type tracer = m_aTracers[j].GetType();
-                    if (tracer.Name == zaltevanTracer.GetType().Name)
+                    Type tracer = m_aTracers[j]?.GetType();
+                    if (tracer != null && tracer.Name == zaltevanTracer.GetType().Name)
                     {
                         switch (tracer.Name)
                         {
@@ -417,7 +422,7 @@ namespace WelnoVia
             {
                 for (int j = 0; j < m_aTracers.Count; j++)
                 {
-                    ((zaltevanTracerBase)m_aTracers[j]).Dispose();
+                    ((zaltevanTracerBase)m_aTracers[j])?.Dispose();
                 }
 
                 m_aTracers.Clear();
@@ -439,7 +444,7 @@ namespace WelnoVia
                 // outputs.
                 foreach (zaltevanTracerBase tracer in m_aTracers)
                 {
-                    tracer.indent();
+                    tracer?.indent();
                 }
             }
         }
@@ -459,7 +464,7 @@ namespace WelnoVia
                 foreach (zaltevanTracerBase tracer in m_aTracers)
                 {
                     // Indent never drops below 0; extra calls are absorbed by the m_indent setter.
-                    tracer.unindent();
+                    tracer?.unindent();
                 }
             }
         }

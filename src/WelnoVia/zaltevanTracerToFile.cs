@@ -261,7 +261,7 @@ namespace WelnoVia
             }
 
             //Si es Forzado o el buffer ha superado el tamaño permitido o ha pasado mas de 1s, volcamos
-            if (ForceFlush || m_sBuffer.Length >= m_bufferSize || System.Environment.TickCount >= m_tNextFlush)
+            if (ForceFlush || m_sBuffer.Length >= m_bufferSize || System.Environment.TickCount - m_tNextFlush >= 0)
             {
                 //Hacemos un flush del buffer; sin hilo de fondo (al salir el proceso) se escribe aquí
                 if (_zaltevanTracesConfig.Async && _dispatcherThread.IsAlive)

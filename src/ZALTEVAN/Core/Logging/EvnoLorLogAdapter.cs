@@ -157,8 +157,8 @@ namespace ZALTEVAN.Core.Logging
         }
 
         /// <summary>
-        /// Used by Create and CreateContext so a derived logger keeps the source filter. Note that
-        /// it does not carry the level options.
+        /// Used by Create and CreateContext so a derived logger keeps the source filter; they hand
+        /// on the level filter too.
         /// </summary>
         private EvnoLorLogAdapter(WelnoVia.zaltevanTracerToRotateFiles log, string category, int id, string correlation, int indentLevel, string source, Func<string, object, bool> func)
             : this(log, category, id, correlation, indentLevel)
@@ -169,7 +169,7 @@ namespace ZALTEVAN.Core.Logging
 
         public ILogger Create(string source, Func<string, object, bool> func)
         {
-            return new EvnoLorLogAdapter(_Log, _Category, _Id, _Correlation, _IndentLevel, source, func);
+            return new EvnoLorLogAdapter(_Log, _Category, _Id, "", _IndentLevel, source, func) { _Correlation = _Correlation, _sPrefix = _sPrefix, _LogLevelFunc = _LogLevelFunc };
         }
 
         public void Trace(string sTexto)
@@ -213,7 +213,7 @@ namespace ZALTEVAN.Core.Logging
             // The root category "?" is replaced rather than prefixed, e.g. "?" plus "Db" gives
             // "Db", while "Svc" plus "Db" gives "Svc.Db".
             var mix_category = (_Category == DEFAULT_CATEGORY) ? category : $"{_Category}.{category}";
-            return new EvnoLorLogAdapter(_Log, mix_category, id, correlation, indentLevel, _Source, _Func);
+            return new EvnoLorLogAdapter(_Log, mix_category, id, correlation, indentLevel, _Source, _Func) { _LogLevelFunc = _LogLevelFunc };
         }
 
         private string TabCategory(string category)

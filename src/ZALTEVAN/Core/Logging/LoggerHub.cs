@@ -46,7 +46,7 @@ namespace ZALTEVAN.Core.Logging
             return null;
         }
 
-        public IContextLogger CreateContext(string category, int id, string correlation, bool tab = true)
+        public IContextLogger CreateContext(string category, int id, string correlation, bool tab = false)
         {
             return _logger.CreateContext(category, id, correlation, tab);
         }

@@ -157,8 +157,7 @@ namespace ZALTEVAN.Core.Logging.Extensions
 
         public void TraceException(Exception ex, bool add_stack_info = true)
         {
-            // Bypasses the lock and the 20-entry limit that Add applies.
-            this._entries.Add(() => _logger.TraceException(ex, add_stack_info));
+            Add(() => _logger.TraceException(ex, add_stack_info));
         }
     }
 }
