@@ -282,20 +282,15 @@ namespace WelnoVia.DataBase.EvolutionDb
             TimeFinish = (row["TimeFinish"] == System.DBNull.Value || Convert.ToDateTime(row["TimeFinish"]) < DateFiltroMinimo ? DateTime.MinValue : Convert.ToDateTime(row["TimeFinish"]));
 
             // Null columns stay null.
-            Month = ToInt32(row["Month"]);
-            MonthStart = ToInt32(row["MonthStart"]);
-            MonthFinish = ToInt32(row["MonthFinish"]);
-            MonthDay = ToInt32(row["MonthDay"]);
-            MonthDayStart = ToInt32(row["MonthDayStart"]);
-            MonthDayFinish = ToInt32(row["MonthDayFinish"]);
-            WeekDay = (DayOfWeek?)ToInt32(row["WeekDay"]);
-            WeekDayStart = (DayOfWeek?)ToInt32(row["WeekDayStart"]);
-            WeekDayFinish = (DayOfWeek?)ToInt32(row["WeekDayFinish"]);
-        }
-
-        private static Int32? ToInt32(object value)
-        {
-            return value == System.DBNull.Value ? (Int32?)null : Convert.ToInt32(value);
+            Month = row["Month"].ToIntNullable();
+            MonthStart = row["MonthStart"].ToIntNullable();
+            MonthFinish = row["MonthFinish"].ToIntNullable();
+            MonthDay = row["MonthDay"].ToIntNullable();
+            MonthDayStart = row["MonthDayStart"].ToIntNullable();
+            MonthDayFinish = row["MonthDayFinish"].ToIntNullable();
+            WeekDay = (DayOfWeek?)row["WeekDay"].ToIntNullable();
+            WeekDayStart = (DayOfWeek?)row["WeekDayStart"].ToIntNullable();
+            WeekDayFinish = (DayOfWeek?)row["WeekDayFinish"].ToIntNullable();
         }
 
         /// <summary>
