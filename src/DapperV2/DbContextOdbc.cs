@@ -16,8 +16,7 @@ namespace DapperV2
             try
             {
                 // The connection is only constructed here. It is not opened.
-                var conn = new System.Data.Odbc.OdbcConnection(ConnectionString);
-                return conn;
+                return new System.Data.Odbc.OdbcConnection(ConnectionString);
             }
             catch (Exception )
             {

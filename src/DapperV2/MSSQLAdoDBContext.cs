@@ -22,8 +22,7 @@ namespace DapperV2
             try
             {
                 // The connection is only constructed here. It is not opened.
-                var conn = new System.Data.SqlClient.SqlConnection(ConnectionString);
-                return conn;
+                return new System.Data.SqlClient.SqlConnection(ConnectionString);
             }
             catch (Exception )
             {

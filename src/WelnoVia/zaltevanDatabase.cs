@@ -222,10 +222,10 @@ namespace WelnoVia
             {
                 // An out-of-range posicion or an array narrower than 4 columns throws, and the
                 // error is wrapped as zaltevanException.
-                array[posicion, 1] = szParamNombre;
-                array[posicion, 2] = oParamValor;
-                array[posicion, 0] = sqlTipo;
-                array[posicion, 3] = direccion;
+                array[posicion, zaltevanDatabaseParamType.C_PARAMNOMBRE] = szParamNombre;
+                array[posicion, zaltevanDatabaseParamType.C_PARAMVALOR] = oParamValor;
+                array[posicion, zaltevanDatabaseParamType.C_PARAMTIPO] = sqlTipo;
+                array[posicion, zaltevanDatabaseParamType.C_PARAMDIRECCION] = direccion;
 
                 bRetorno = true;
             }
@@ -281,23 +281,23 @@ namespace WelnoVia
                     {
                         // A row with an empty name is skipped, but its direction is still read
                         // below; a null in column 1 or 3 throws.
-                        if (vParams[i, 1].ToString() != "")
+                        if (vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString() != "")
                         {
                             // The parameter takes the declared SqlDbType; the value and the
                             // direction are set on the next two lines.
-                            objSqlCommand.Parameters.Add(vParams[i, 1].ToString(), (SqlDbType)vParams[i, 0]);
-                            objSqlCommand.Parameters[vParams[i, 1].ToString()].Value = vParams[i, 2];
-                            objSqlCommand.Parameters[vParams[i, 1].ToString()].Direction = ((ParameterDirection)vParams[i, 3]);
+                            objSqlCommand.Parameters.Add(vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString(), (SqlDbType)vParams[i, zaltevanDatabaseParamType.C_PARAMTIPO]);
+                            objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Value = vParams[i, zaltevanDatabaseParamType.C_PARAMVALOR];
+                            objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Direction = ((ParameterDirection)vParams[i, zaltevanDatabaseParamType.C_PARAMDIRECCION]);
                         }
 
                         // This check sits outside the name test, so an unnamed Output row looks up
                         // an empty parameter name, which throws.
-                        if (ParameterDirection.Output == ((ParameterDirection)vParams[i, 3]))
+                        if (ParameterDirection.Output == ((ParameterDirection)vParams[i, zaltevanDatabaseParamType.C_PARAMDIRECCION]))
                         {
                             // A VarChar output parameter gets Size 1000.
-                            if (objSqlCommand.Parameters[vParams[i, 1].ToString()].SqlDbType == SqlDbType.VarChar)
+                            if (objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].SqlDbType == SqlDbType.VarChar)
                             {
-                                objSqlCommand.Parameters[vParams[i, 1].ToString()].Size = 1000;
+                                objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Size = 1000;
                             }
                             vOutParams.Add(i);
                         }
@@ -313,7 +313,7 @@ namespace WelnoVia
                 {
                     for (short i = 0; i < vOutParams.Count; i++)
                     {
-                        vParams[(int)vOutParams[(int)i], 2] = objSqlCommand.Parameters[vParams[(int)vOutParams[(int)i], 1].ToString()].Value;
+                        vParams[(int)vOutParams[i], zaltevanDatabaseParamType.C_PARAMVALOR] = objSqlCommand.Parameters[vParams[(int)vOutParams[i], zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Value;
                     }
                 }
                 CerrarConexion();
@@ -366,18 +366,18 @@ namespace WelnoVia
                 {
                     for (int i = 0; i < vParams.GetLength(0); i++)
                     {
-                        if (vParams[i, 1].ToString() != "")
+                        if (vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString() != "")
                         {
-                            objSqlCommand.Parameters.Add(vParams[i, 1].ToString(), (SqlDbType)vParams[i, 0]);
-                            objSqlCommand.Parameters[vParams[i, 1].ToString()].Value = vParams[i, 2];
-                            objSqlCommand.Parameters[vParams[i, 1].ToString()].Direction = ((ParameterDirection)vParams[i, 3]);
+                            objSqlCommand.Parameters.Add(vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString(), (SqlDbType)vParams[i, zaltevanDatabaseParamType.C_PARAMTIPO]);
+                            objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Value = vParams[i, zaltevanDatabaseParamType.C_PARAMVALOR];
+                            objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Direction = ((ParameterDirection)vParams[i, zaltevanDatabaseParamType.C_PARAMDIRECCION]);
 
                             // Unlike getDataSet, here only named rows can be recorded as outputs.
-                            if (ParameterDirection.Output == ((ParameterDirection)vParams[i, 3]))
+                            if (ParameterDirection.Output == ((ParameterDirection)vParams[i, zaltevanDatabaseParamType.C_PARAMDIRECCION]))
                             {
-                                if (objSqlCommand.Parameters[vParams[i, 1].ToString()].SqlDbType == SqlDbType.VarChar)
+                                if (objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].SqlDbType == SqlDbType.VarChar)
                                 {
-                                    objSqlCommand.Parameters[vParams[i, 1].ToString()].Size = 1000;
+                                    objSqlCommand.Parameters[vParams[i, zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Size = 1000;
                                 }
                                 vOutParams.Add(i);
                             }
@@ -393,7 +393,7 @@ namespace WelnoVia
                 {
                     for (short i = 0; i < vOutParams.Count; i++)
                     {
-                        vParams[(int)vOutParams[(int)i], 2] = objSqlCommand.Parameters[vParams[(int)vOutParams[(int)i], 1].ToString()].Value;
+                        vParams[(int)vOutParams[i], zaltevanDatabaseParamType.C_PARAMVALOR] = objSqlCommand.Parameters[vParams[(int)vOutParams[i], zaltevanDatabaseParamType.C_PARAMNOMBRE].ToString()].Value;
                     }
                 }
 

@@ -353,8 +353,7 @@ namespace WelnoVia.DataBase.EvolutionDb
         /// <returns>bool</returns>
         private bool ParseURL(string sURL)
         {
-            string sURL2 = sURL.Replace("#", "%23");
-            Uri uri = new Uri(sURL2);
+            Uri uri = new Uri(sURL.Replace("#", "%23"));
             try
             {
                 if (uri.Scheme.ToLower() == DBRConnectorType.AST.StringValue().ToLower())

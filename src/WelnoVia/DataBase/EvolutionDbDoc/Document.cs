@@ -89,13 +89,13 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
                             " LEFT JOIN document_content AS c" +
                             " ON   c.document_id = d.document_id " +
                             " WHERE   d.document_id = " + idDocument.ToString();
-                        OdbcDataAdapter dbAdapte4r = null;
+                        OdbcDataAdapter dbAdapter = null;
                         DataTable dbTable = null;
                         try
                         {
-                            dbAdapte4r = new OdbcDataAdapter( cmd );
+                            dbAdapter = new OdbcDataAdapter( cmd );
                             dbTable = new DataTable();
-                            dbAdapte4r.Fill( dbTable );
+                            dbAdapter.Fill( dbTable );
 
                             if ( dbTable != null && dbTable.Rows != null && dbTable.Rows.Count > 0 )
                             {
@@ -103,10 +103,10 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
                                 this.CreatedOn = (DateTime) dbTable.Rows[0]["createdon"];
                                 // modifiedon may be NULL in the table, so it maps to a null
                                 // DateTime? rather than a cast that would throw.
-                                this.ModifiedOn = ( dbTable.Rows[0]["modifiedon"] == DBNull.Value ? (DateTime?) null : ( (DateTime?) Convert.ToDateTime( dbTable.Rows[0]["modifiedon"] ) ) );
+                                this.ModifiedOn = ( dbTable.Rows[0]["modifiedon"] == DBNull.Value ? (DateTime?) null : Convert.ToDateTime( dbTable.Rows[0]["modifiedon"] ) );
                                 this.MimeType = Convert.ToString( dbTable.Rows[0]["mimetype"] );
                                 this.Subject = Convert.ToString( dbTable.Rows[0]["subject"] );
-                                this.ContentLen = (long) ( ( dbTable.Rows[0]["content_len"] != DBNull.Value ) ? Convert.ToInt64( dbTable.Rows[0]["content_len"] ) : 0 );
+                                this.ContentLen = ( dbTable.Rows[0]["content_len"] != DBNull.Value ) ? Convert.ToInt64( dbTable.Rows[0]["content_len"] ) : 0;
                                 this.Content = null;
                                 // Content is never left null after a load; callers may rely on an
                                 // empty array when nothing is stored.
@@ -124,8 +124,8 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
                         }
                         finally
                         {
-                            if ( dbAdapte4r != null )
-                                dbAdapte4r.Dispose();
+                            if ( dbAdapter != null )
+                                dbAdapter.Dispose();
                             if ( dbTable != null )
                                 dbTable.Dispose();
                         }
@@ -142,13 +142,13 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
                         cmd.CommandText = " SELECT   name, value " +
                             " FROM   document_property" +
                             " WHERE   document_id = " + idDocument.ToString();
-                        OdbcDataAdapter dbAdapte4r = null;
+                        OdbcDataAdapter dbAdapter = null;
                         DataTable dbTable = null;
                         try
                         {
-                            dbAdapte4r = new OdbcDataAdapter( cmd );
+                            dbAdapter = new OdbcDataAdapter( cmd );
                             dbTable = new DataTable();
-                            dbAdapte4r.Fill( dbTable );
+                            dbAdapter.Fill( dbTable );
 
                             // The existing dictionary is reused when present, so references held
                             // by callers see the reloaded pairs.
@@ -173,8 +173,8 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
                         }
                         finally
                         {
-                            if ( dbAdapte4r != null )
-                                dbAdapte4r.Dispose();
+                            if ( dbAdapter != null )
+                                dbAdapter.Dispose();
                             if ( dbTable != null )
                                 dbTable.Dispose();
                         }
@@ -196,7 +196,7 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
         /// </summary>
         public void LoadContent()
         {
-            OdbcDataAdapter dbAdapte4r = null;
+            OdbcDataAdapter dbAdapter = null;
             DataTable dbTable = null;
 
             try
@@ -214,9 +214,9 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
                         cmd.CommandText = " SELECT   content " +
                             " FROM   document_content " +
                             " WHERE   document_id = " + this.IdDocument.ToString();
-                        dbAdapte4r = new OdbcDataAdapter( cmd );
+                        dbAdapter = new OdbcDataAdapter( cmd );
                         dbTable = new DataTable();
-                        dbAdapte4r.Fill( dbTable );
+                        dbAdapter.Fill( dbTable );
 
                         this.Content = null;
                         this.Content = new Byte[0];
@@ -238,8 +238,8 @@ namespace WelnoVia.DataBase.EvolutionDbDoc
             }
             finally
             {
-                if ( dbAdapte4r != null )
-                    dbAdapte4r.Dispose();
+                if ( dbAdapter != null )
+                    dbAdapter.Dispose();
                 if ( dbTable != null )
                     dbTable.Dispose();
             }

@@ -2,17 +2,6 @@ using System;
 
 namespace WelnoVia
 {
-    /// <summary>
-    /// Indexes into a parameter description: type, name, value and direction.
-    /// </summary>
-    public struct zaltevanDatabaseParamType
-    {
-        public const Int32 C_PARAMTIPO = ((Int32)0);
-        public const Int32 C_PARAMNOMBRE = ((Int32)1);
-        public const Int32 C_PARAMVALOR = ((Int32)2);
-        public const Int32 C_PARAMDIRECCION = ((Int32)3);
-    }
-
     // Niveles de trace
     public struct zaltevanTracesLevel
     {
