@@ -150,7 +150,7 @@ namespace WelnoVia.Net
   {
    // The user name and password are percent-encoded so characters like ':' or '@' do not break the
    // userinfo part of the URI.
-   _uriBuilder.UserName = Uri.EscapeDataString(userName); ;
+   _uriBuilder.UserName = Uri.EscapeDataString(userName);
    return this;
   }
 
@@ -247,8 +247,7 @@ namespace WelnoVia.Net
   public Uri GetUri()
   {
    // Returns a new Uri each call, so callers cannot change the builder's state through the result.
-   UriBuilder u = new UriBuilder(_uriBuilder.Uri);
-   return u.Uri;
+   return new UriBuilder(_uriBuilder.Uri).Uri;
   }
 
   public HttpVerb GetMethod()

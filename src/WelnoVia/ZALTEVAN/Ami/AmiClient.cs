@@ -61,7 +61,7 @@ namespace WelnoVia.ZALTEVAN.Ami
                 if (ipaddresses.Length > 1)
                     throw new Exception("El host especificado (" + hostNameOrAddress + ") tiene más de una dirección IP");
 
-                zaltevanTracer.Debug($"Conectando a AMI");
+                zaltevanTracer.Debug("Conectando a AMI");
                 // The receive timeout bounds each blocking read, so a server that never sends the
                 // expected line ends in an IOException instead of hanging.
                 client = new TcpClient(AddressFamily.InterNetwork) { ReceiveTimeout = receiveTimeout };
@@ -73,7 +73,7 @@ namespace WelnoVia.ZALTEVAN.Ami
                 var expected = reader.ReadLine() ?? string.Empty;
                 AsteriskManagerVersion = new Version(expected.Replace("Asterisk Call Manager/", ""));
                 if (!Login(userName, secret))
-                    throw new Exception($"No se ha podido hacer Login.");
+                    throw new Exception("No se ha podido hacer Login.");
 
                 // Try to detect asterisk version
                 Send(Command("core show version"));
