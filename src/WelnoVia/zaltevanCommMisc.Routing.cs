@@ -118,10 +118,7 @@ namespace WelnoVia
                         {
                             if (OnRouteSelected != null)
                             {
-                                RouteSelectedEventArgs aux = 
-                                    new RouteSelectedEventArgs(sExtension, nIdTransaccion, bAutoAnswer);
-
-                                OnRouteSelected(this, aux);
+                                OnRouteSelected(this, new RouteSelectedEventArgs(sExtension, nIdTransaccion, bAutoAnswer));
                             }
                         }
                         else
@@ -146,9 +143,7 @@ namespace WelnoVia
                         {
                             if (OnRouteEnded != null)
                             {
-                                RouteEndedEventArgs aux = new RouteEndedEventArgs(nIdTransaccion, sCodigoCausa, sCausa);
-
-                                OnRouteEnded(this, aux);
+                                OnRouteEnded(this, new RouteEndedEventArgs(nIdTransaccion, sCodigoCausa, sCausa));
                             }
                         }
                         else
@@ -195,10 +190,7 @@ namespace WelnoVia
                         if (nIdTransaccion >= 0)
                             if (OnPreQueueResponse != null)
                             {
-                                QueuePreResponseEventArgs aux =
-                                    new QueuePreResponseEventArgs(nIdTransaccion, dicRequests[nInvokeId].m_oPreResponseDataObj);
-
-                                OnPreQueueResponse(this, aux);
+                                OnPreQueueResponse(this, new QueuePreResponseEventArgs(nIdTransaccion, dicRequests[nInvokeId].m_oPreResponseDataObj));
                             }
                         break;
                     case "RouterOpenTransactionResponse":
@@ -209,10 +201,7 @@ namespace WelnoVia
                         if (nIdTransaccion >= 0)
                             if (OnPreRouterOpenTransactionResponse != null)
                             {
-                                RouterOpenTransactionPreResponseEventArgs aux =
-                                    new RouterOpenTransactionPreResponseEventArgs(nIdTransaccion, dicRequests[nInvokeId].m_oPreResponseDataObj);
-
-                                OnPreRouterOpenTransactionResponse(this, aux);
+                                OnPreRouterOpenTransactionResponse(this, new RouterOpenTransactionPreResponseEventArgs(nIdTransaccion, dicRequests[nInvokeId].m_oPreResponseDataObj));
                             }
                         break;
                 }
