@@ -196,25 +196,25 @@ namespace WelnoVia
 			// a CRLF pair counts as one break. Example: on Windows "a\n\nb" becomes "a\r\n\r\nb",
 			// which gives two paragraphs.
 			string text = Regex.Replace(s, "\\r\\n|\\n\\r|\\n|\\r", Environment.NewLine);
-			int length = 0;
+			int end = 0;
 
-			while (length < text.Length)
+			while (end < text.Length)
 			{
-				int num = length;
+				int start = end;
 				// Each run up to the next blank line becomes one <p>. Four line breaks in a row
 				// leave an empty paragraph between the two texts. Empty input emits nothing.
-				length = text.IndexOf(_paraBreak, num);
-				if (length < 0)
+				end = text.IndexOf(_paraBreak, start);
+				if (end < 0)
 				{
-					length = text.Length;
+					end = text.Length;
 				}
 				// Trimming stops leftover line breaks at the edges from turning into leading or
 				// trailing <br /> tags.
-				string s2 = text.Substring(num, length - num).Trim();
-				EncodeParagraph(s2, stringBuilder, nofollow);
+				string paragraph = text.Substring(start, end - start).Trim();
+				EncodeParagraph(paragraph, stringBuilder, nofollow);
 				// Stepping past the break can go beyond text.Length at the end, which ends the
 				// loop.
-				length += _paraBreak.Length;
+				end += _paraBreak.Length;
 			}
 			return stringBuilder.ToString();
 		}
@@ -268,44 +268,44 @@ namespace WelnoVia
 										StringBuilder sb,
 										bool nofollow)
 		{
-			int length = 0;
-			while (length < s.Length)
+			int end = 0;
+			while (end < s.Length)
 			{
-				int num = length;
-				length = s.IndexOf("[[", length);
-				if (length < 0)
+				int start = end;
+				end = s.IndexOf("[[", end);
+				if (end < 0)
 				{
-					length = s.Length;
+					end = s.Length;
 				}
-				sb.Append(s.Substring(num, length - num));
-				if (length < s.Length)
+				sb.Append(s.Substring(start, end - start));
+				if (end < s.Length)
 				{
 					// Skip past the opening "[[".
-					num = length + 2;
-					length = s.IndexOf("]]", num);
-					if (length < 0)
+					start = end + 2;
+					end = s.IndexOf("]]", start);
+					if (end < 0)
 					{
-						length = s.Length;
+						end = s.Length;
 					}
-					string text = s.Substring(num, length - num);
-					string arg;
+					string text = s.Substring(start, end - start);
+					string target;
 					// "][" separates the display text (left) from the target (right). Without it,
 					// the text is used as both.
-					int num2 = text.IndexOf("][");
-					if (num2 >= 0)
+					int separator = text.IndexOf("][");
+					if (separator >= 0)
 					{
-						arg = text.Substring(num2 + 2);
-						text = text.Substring(0, num2);
+						target = text.Substring(separator + 2);
+						text = text.Substring(0, separator);
 					}
 					else
 					{
-						arg = text;
+						target = text;
 					}
-					if (IsLinkTarget(arg))
+					if (IsLinkTarget(target))
 					{
 						sb.Append(string.Format(
 								  nofollow ? _linkNoFollow : _link,
-								  arg, text));
+								  target, text));
 					}
 					else
 					{
@@ -315,7 +315,7 @@ namespace WelnoVia
 					}
 					// Skip the closing "]]". When the "]]" is missing, this moves past the end and
 					// ends the loop.
-					length += 2;
+					end += 2;
 				}
 			}
 		}

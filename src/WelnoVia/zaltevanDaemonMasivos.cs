@@ -32,8 +32,8 @@ namespace WelnoVia
 				m_zaltevanBase.Info("CONSULTA ENVIOS PENDIENTES");
 				zaltevanTracer.indentAll();
 
-				// In these parameter arrays the third column receives the output value, so [2, 2]
-				// holds @nRet after the call; -1 means the procedure failed.
+				// In these parameter arrays the C_PARAMVALOR column receives the output value, so
+				// row 2 holds @nRet after the call; -1 means the procedure failed.
 				object[,] oParamSelect	=	new object[3,4];
 
 				m_zaltevanDatabase.CargaParam(oParamSelect, 0, "@msgType", m_szDMType, System.Data.SqlDbType.VarChar);
@@ -41,10 +41,10 @@ namespace WelnoVia
 				m_zaltevanDatabase.CargaParam(oParamSelect, 2, "@nRet", -1, System.Data.SqlDbType.Int, ParameterDirection.Output);
 
 				ds = m_zaltevanDatabase.getDataSet("sp_GetMessages", oParamSelect);
-				if(oParamSelect[2, 2].ToString() == "-1")
+				if(oParamSelect[2, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() == "-1")
 					throw new zaltevanException("Esta fallando el stored sp_GetMessages");
 
-				m_zaltevanBase.Trace("Encontrados " + oParamSelect[2, 2].ToString() + " registros." );
+				m_zaltevanBase.Trace("Encontrados " + oParamSelect[2, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() + " registros." );
 				
 				// Mostramos el resultado de la consulta
 				string szDetalle = "";
@@ -121,10 +121,10 @@ namespace WelnoVia
 					m_zaltevanDatabase.execStoredProcedure("sp_ActualizaMessage", oParamUpdate);
 					// One failed update aborts the rest of the batch; rows already updated stay
 					// updated.
-					if(oParamUpdate[6,2].ToString() == "-1")
+					if(oParamUpdate[6, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() == "-1")
 						throw new zaltevanException("Esta fallando el stored sp_ActualizaMessage");
 
-					switch (oParamUpdate[6,2].ToString())
+					switch (oParamUpdate[6, zaltevanDatabaseParamType.C_PARAMVALOR].ToString())
 					{
 						case "0": m_zaltevanBase.Trace("Marcado como pendiente de envio mensaje con "+m_szDMMsgIdName+"="+dr[m_szDMMsgIdName]); break;
 						case "1": m_zaltevanBase.Trace("Marcado como enviado mensaje con "+m_szDMMsgIdName+"="+dr[m_szDMMsgIdName]); break;
@@ -159,14 +159,14 @@ namespace WelnoVia
 				m_zaltevanDatabase.CargaParam(oParamSelect, 0, "@nRet", -1, System.Data.SqlDbType.Int, ParameterDirection.Output);
 
 				ds = m_zaltevanDatabase.getDataSet("sp_GetLogMasivosPendientes", oParamSelect);
-				if(oParamSelect[0, 2].ToString() == "-1")
+				if(oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() == "-1")
 					throw new zaltevanException("Esta fallando el stored sp_GetLogMasivosPendientes");
 
-				m_zaltevanBase.Trace("Encontrados " + oParamSelect[0, 2].ToString() + " registros." );
+				m_zaltevanBase.Trace("Encontrados " + oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() + " registros." );
 
 				// Comprobación: si ds.Tables[0].Rows.Count es 0 simplemente no es entrará en la iteración
 
-				if (Convert.ToInt32(oParamSelect[0, 2]) > 0)
+				if (Convert.ToInt32(oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR]) > 0)
 				{
 					// Tenemos que enviar mail de finalización de proceso
 					foreach (DataRow dr in ds.Tables[0].Rows)
@@ -193,14 +193,14 @@ namespace WelnoVia
 							m_zaltevanDatabase.CargaParam(oParamSelect, 2, "@nRet", -1, System.Data.SqlDbType.Int, ParameterDirection.Output);
 
 							ds2 = m_zaltevanDatabase.getDataSet("sp_FinalizaLogMasivo", oParamSelect);
-							if(oParamSelect[2, 2].ToString() == "-1")
+							if(oParamSelect[2, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() == "-1")
 								throw new zaltevanException("Esta fallando el stored sp_FinalizaLogMasivo");
 
-							m_zaltevanBase.Trace("Eliminados " + oParamSelect[2, 2].ToString() + " registros." );
+							m_zaltevanBase.Trace("Eliminados " + oParamSelect[2, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() + " registros." );
 
 							// The finish date returned by the procedure is copied into the row so
 							// the summary mail can show it.
-							dr["FechaEnvio"] = oParamSelect[1, 2].ToString();
+							dr["FechaEnvio"] = oParamSelect[1, zaltevanDatabaseParamType.C_PARAMVALOR].ToString();
 
 							this.enviaFinalizacionMasivo(ds2, dr);
 
@@ -218,10 +218,10 @@ namespace WelnoVia
 				m_zaltevanDatabase.CargaParam(oParamSelect, 0, "@nRet", -1, System.Data.SqlDbType.Int, ParameterDirection.Output);
 
 				ds = m_zaltevanDatabase.getDataSet("sp_LogMasivosRemarcaPendientes", oParamSelect);
-				if(oParamSelect[0, 2].ToString() == "-1")
+				if(oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() == "-1")
 					throw new zaltevanException("Esta fallando el stored sp_LogMasivosRemarcaPendientes");
 
-				m_zaltevanBase.Trace("Remarcados " + oParamSelect[0, 2].ToString() + " envios masivos." );
+				m_zaltevanBase.Trace("Remarcados " + oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() + " envios masivos." );
 
 			}
 			catch(Exception e)
@@ -234,10 +234,10 @@ namespace WelnoVia
 				m_zaltevanDatabase.CargaParam(oParamSelect, 0, "@nRet", -1, System.Data.SqlDbType.Int, ParameterDirection.Output);
 
 				ds = m_zaltevanDatabase.getDataSet("sp_LogMasivosRemarcaPendientes", oParamSelect);
-				if(oParamSelect[0, 2].ToString() == "-1")
+				if(oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() == "-1")
 					throw new zaltevanException("Esta fallando el stored sp_LogMasivosRemarcaPendientes");
 
-				m_zaltevanBase.Trace("Remarcados " + oParamSelect[0, 2].ToString() + " envios masivos." );
+				m_zaltevanBase.Trace("Remarcados " + oParamSelect[0, zaltevanDatabaseParamType.C_PARAMVALOR].ToString() + " envios masivos." );
 
 				throw new zaltevanException(m_szDaemonName + " - DaemonRun() Actualizamos logMasivos y en su caso eliminamos mails correspondientes", e);
 

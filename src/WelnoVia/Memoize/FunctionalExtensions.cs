@@ -39,7 +39,6 @@ namespace WelnoVia.Memoize
   {
    var hasValue = false;
    var value = default(TR);
-   var memo = memory_time_duration;
    // The expiry time starts when the wrapper is created, but hasValue is false, so the first call
    // always runs f.
    var valid_until = DateTimeOffset.UtcNow + memory_time_duration;
