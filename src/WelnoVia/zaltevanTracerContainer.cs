@@ -61,18 +61,18 @@ namespace WelnoVia
                     // An existing slot is overwritten in place without disposing the tracer it held.
                     if (i < m_aTracers.Count)
                     {
-                        m_aTracers[i] = (zaltevanTracerBase)value;
+                        m_aTracers[i] = value;
                         return;
                     }
 
                     // Pads with null up to index i so the new tracer lands exactly at i. For example,
                     // with Count 2 and i 5, slots 2 to 4 become null and the tracer goes in slot 5.
-                    for (Int32 iSuperPlus = m_aTracers.Count; iSuperPlus < i; iSuperPlus++)
+                    for (Int32 slot = m_aTracers.Count; slot < i; slot++)
                     {
                         m_aTracers.Add(null);
                     }
 
-                    m_aTracers.Add((zaltevanTracerBase)value);
+                    m_aTracers.Add(value);
                 }
             }
         }
@@ -380,7 +380,7 @@ namespace WelnoVia
                             case "zaltevanTracerToEventLog":
                                 // Uses the overloaded ==, which compares EventLog Source, not
                                 // object identity.
-                                if ((zaltevanTracerToEventLog)((zaltevanTracerBase)m_aTracers[j]) == ((zaltevanTracerToEventLog)zaltevanTracer))
+                                if ((zaltevanTracerToEventLog)m_aTracers[j] == ((zaltevanTracerToEventLog)zaltevanTracer))
                                 {
                                     zaltevanTracer = (zaltevanTracerBase)m_aTracers[j];
                                     return j;
@@ -391,8 +391,8 @@ namespace WelnoVia
                             case "zaltevanTracerToRotateFiles":
                                 // The overloaded == already compares m_sLogFile, so both
                                 // conditions test the same path.
-                                if ((zaltevanTracerToFile)((zaltevanTracerBase)m_aTracers[j]) == ((zaltevanTracerToFile)zaltevanTracer) ||
-                                   ((zaltevanTracerToFile)((zaltevanTracerBase)m_aTracers[j])).m_sLogFile == ((zaltevanTracerToFile)zaltevanTracer).m_sLogFile)
+                                if ((zaltevanTracerToFile)m_aTracers[j] == ((zaltevanTracerToFile)zaltevanTracer) ||
+                                   ((zaltevanTracerToFile)m_aTracers[j]).m_sLogFile == ((zaltevanTracerToFile)zaltevanTracer).m_sLogFile)
                                 {
                                     zaltevanTracer = (zaltevanTracerBase)m_aTracers[j];
                                     return j;
@@ -403,7 +403,7 @@ namespace WelnoVia
                 }
 
                 // ArrayList.Add returns the index of the new slot, which is Count before the add.
-                return m_aTracers.Add((zaltevanTracerBase)zaltevanTracer);
+                return m_aTracers.Add(zaltevanTracer);
             }
         }
 

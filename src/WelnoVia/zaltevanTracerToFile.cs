@@ -102,33 +102,33 @@ namespace WelnoVia
             this.m_sBuffer = new StringBuilder();
             // A refreshed config can later turn background writing off.
             this._zaltevanTracesConfig.Async = true;
-            long mB;
+            long bufferSize;
 
             try
             {
                 // Missing setting gives 60000 characters. An unparseable or negative value gives
                 // 0, which makes every write flush.
-                string ss = ConfigurationManager.AppSettings["zaltevanTracer.BufferSize"];
-                if (ss == null)
+                string setting = ConfigurationManager.AppSettings["zaltevanTracer.BufferSize"];
+                if (setting == null)
                 {
-                    mB = 60000;
+                    bufferSize = 60000;
                 }
                 else
                 {
-                    mB = Convert.ToInt64(ss);
+                    bufferSize = Convert.ToInt64(setting);
                 }
             }
             catch (Exception)
             {
-                mB = -1;
+                bufferSize = -1;
             }
 
-            if (mB < 0)
+            if (bufferSize < 0)
             {
-                mB = 0;
+                bufferSize = 0;
             }
 
-            _zaltevanTracesConfig.BufferSize = mB;
+            _zaltevanTracesConfig.BufferSize = bufferSize;
             this.m_bBorrarFichero = BorrarFichero;
             // The first time-based flush falls due 1 s after construction.
             this.m_tNextFlush = Environment.TickCount + 1000;
