@@ -147,12 +147,12 @@ namespace WelnoVia
             oDataRow = new Dictionary<string,string>();
             foreach(Column col in m_ColumnsInfo)
             {
-                INI = ((Column)col).m_PositionIni;
-                FIN = ((Column)col).m_PositionEnd;
+                INI = col.m_PositionIni;
+                FIN = col.m_PositionEnd;
                 // A duplicate column name throws ArgumentException from Dictionary.Add.
                 oDataRow.Add(col.m_ColumnName, sData.Substring(INI, FIN + 1 - INI).Trim());
 
-                switch (((Column)col).m_Type)
+                switch (col.m_Type)
                 {
                     case "fecha":
                         oDataRow[col.m_ColumnName] = TrataFecha(oDataRow[col.m_ColumnName]);

@@ -51,7 +51,7 @@ namespace WelnoVia
                 string sFINPropiedad = "FIN";
                 string sTYPEPropiedad = "TYPE";
 
-                string sLongitudVector = "";
+                string sNombreColumna = "";
                 int nNumeroLinia = 0;
                 int FIN = 0;
                 int INI = 0;
@@ -61,11 +61,11 @@ namespace WelnoVia
                 // below, so the file is reported as incorrect.
                 for (int i = 1, niCOLUM_NUMBER = System.Convert.ToInt32(m_zaltevanXMLConfig["COLUM_NUMBER"]); i <= niCOLUM_NUMBER; i++)
                 {
-                    sLongitudVector = m_zaltevanXMLConfig[sKEYPropiedad + i.ToString()];
+                    sNombreColumna = m_zaltevanXMLConfig[sKEYPropiedad + i.ToString()];
                     INI = System.Convert.ToInt32(m_zaltevanXMLConfig[sINIPropiedad + i.ToString()]);
                     FIN = System.Convert.ToInt32(m_zaltevanXMLConfig[sFINPropiedad + i.ToString()]);
                     string sTYPE = m_zaltevanXMLConfig[sTYPEPropiedad + i.ToString()];
-                    addColumn(sLongitudVector, INI, FIN, sTYPE);
+                    addColumn(sNombreColumna, INI, FIN, sTYPE);
                 }
                 // The expected line length comes from the last declared column, so the columns
                 // must be listed in file order. Example: last FIN 41 gives 42 characters.

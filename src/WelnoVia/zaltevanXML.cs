@@ -61,7 +61,7 @@ namespace WelnoVia
         protected Dictionary<string,string> GetXmlConfig(string XmlFile)
         {
             Dictionary<string, string> dicConfig = new Dictionary<string, string>();
-            string tracer = "";
+            string traceText = "";
             XmlTextReader reader = null;
 
             try
@@ -90,13 +90,13 @@ namespace WelnoVia
                     // name makes Add throw, and the whole file fails.
                     if (key != "" && value != "")
                     {
-                        tracer = tracer + "<" + key + "> = " + value + "\n";
+                        traceText = traceText + "<" + key + "> = " + value + "\n";
                         dicConfig.Add(key, value);
                         key = "";
                         value = "";
                     }
                 }
-                Debug(tracer);
+                Debug(traceText);
             }
             catch (Exception ex)
             {

@@ -41,7 +41,7 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             GC.SuppressFinalize(this);
         }
 
-        void Dispose(bool b)
+        void Dispose(bool disposing)
         {
             if (ContentStream != null)
                 ContentStream.Dispose();

@@ -89,7 +89,7 @@ namespace WelnoVia.ZALTEVAN.ExtendedClases
             GC.SuppressFinalize(this);
         }
 
-        void Dispose(bool b)
+        void Dispose(bool disposing)
         {
             if (this.Attachments != null)
             {
