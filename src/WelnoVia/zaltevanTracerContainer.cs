@@ -148,7 +148,7 @@ namespace WelnoVia
         ///		Se eleva esta excepcion cuando hay algun error no controlado dentro de la propia funcion.
         ///	</exception>
         ///
-        private void Dispose(bool b)
+        private void Dispose(bool disposing)
         //**********************************************************************
         // Descripción   : Destructor de la clase
         // Parametros IN : -
@@ -167,7 +167,7 @@ namespace WelnoVia
             }
             catch (Exception ex)
             {
-                if (b)
+                if (disposing)
                 {
                     throw new zaltevanException("zaltevanTracerContainer() - destructor", ex);
                 }
