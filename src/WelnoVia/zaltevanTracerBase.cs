@@ -535,25 +535,25 @@ namespace WelnoVia
                 // mira el nivel de la traza a enviar
                 string levelStr;
                 // Several levels share the same two-character code in the output line.
-                switch ((int)level)
+                switch (level)
                 {
-                    case (int)zaltevanTracesLevel.Trace:
+                    case zaltevanTracesLevel.Trace:
                         levelStr = "00";
                         break;
 
-                    case (int)zaltevanTracesLevel.Debug:
+                    case zaltevanTracesLevel.Debug:
                         levelStr = "00";
                         break;
 
-                    case (int)zaltevanTracesLevel.Info:
+                    case zaltevanTracesLevel.Info:
                         levelStr = "04";
                         break;
 
-                    case (int)zaltevanTracesLevel.Warning:
+                    case zaltevanTracesLevel.Warning:
                         levelStr = "02";
                         break;
 
-                    case (int)zaltevanTracesLevel.Error:
+                    case zaltevanTracesLevel.Error:
                         levelStr = "01";
                         break;
 
